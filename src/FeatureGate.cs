@@ -210,4 +210,10 @@ namespace drasaTro
                 MessageBoxIcon.Information);
         }
     }
+
+    /// <summary>How a registered grant was obtained. Stored as its int value (registeredGrantKind).</summary>
+    internal enum RegistrationGrantKind
+    {
+        None = 0
+    }
 }

@@ -1,5 +1,4 @@
 using PdfiumViewer;
-using PdfViewerWF;
 using PdfSharp.Drawing;
 using PdfSharp.Pdf;
 using System;

@@ -446,9 +446,9 @@ namespace drasaTro
             // Resize handler is attached.
             InitializeComponent();
             InitStatusProgressBar();
-            // telleBex is given the application key before anything in this form reads or writes
+            // vxFormUtil is given the application key before anything in this form reads or writes
             // the recent-file and folder values through it.
-            telleBex.Initialize(APP_REGISTRY_KEY);
+            vxFormUtil.Initialize(APP_REGISTRY_KEY);
             mainImageScrollPanel.Resize += MainImageScrollPanel_Resize;
         }
 
@@ -463,12 +463,12 @@ namespace drasaTro
             var list = new List<RecentFileEntry>();
             for (int i = 0; i < RECENT_FILE_MAX; i++)
             {
-                string path = telleBex.ReadOneItemFromRegistry(REG_RECENT_PREFIX + i, null);
+                string path = vxFormUtil.ReadOneItemFromRegistry(REG_RECENT_PREFIX + i, null);
                 if (string.IsNullOrEmpty(path) || !File.Exists(path)) continue;
                 int page = 0;
                 // TryParse leaves page at 0 when the stored text is missing, empty or not a
                 // number. Cleared slots hold "", so they read back as page 0 rather than failing.
-                int.TryParse(telleBex.ReadOneItemFromRegistry(REG_RECENT_PAGE_PREFIX + i, "0"), out page);
+                int.TryParse(vxFormUtil.ReadOneItemFromRegistry(REG_RECENT_PAGE_PREFIX + i, "0"), out page);
                 // A negative stored page is treated as the first page. Every reader and writer
                 // here keeps PageIndex at 0 or above.
                 if (page < 0) page = 0;
@@ -490,16 +490,16 @@ namespace drasaTro
             {
                 if (i < list.Count)
                 {
-                    telleBex.WriteOneItemToRegistry(REG_RECENT_PREFIX + i, list[i].Path);
+                    vxFormUtil.WriteOneItemToRegistry(REG_RECENT_PREFIX + i, list[i].Path);
                     // The path and page slots are written as a pair at the same index.
                     // GetRecentFileEntries depends on recentPageN belonging to recentFileN.
-                    telleBex.WriteOneItemToRegistry(REG_RECENT_PAGE_PREFIX + i,
+                    vxFormUtil.WriteOneItemToRegistry(REG_RECENT_PAGE_PREFIX + i,
                         Math.Max(0, list[i].PageIndex).ToString());
                 }
                 else
                 {
-                    telleBex.WriteOneItemToRegistry(REG_RECENT_PREFIX + i, "");
-                    telleBex.WriteOneItemToRegistry(REG_RECENT_PAGE_PREFIX + i, "");
+                    vxFormUtil.WriteOneItemToRegistry(REG_RECENT_PREFIX + i, "");
+                    vxFormUtil.WriteOneItemToRegistry(REG_RECENT_PAGE_PREFIX + i, "");
                 }
             }
         }
@@ -571,7 +571,7 @@ namespace drasaTro
             PersistRecentFileEntries(entries);
             // The last-open folder follows every file added here, so the next Open dialog starts
             // beside it.
-            telleBex.WriteOneItemToRegistry(REG_LAST_FOLDER, Path.GetDirectoryName(path));
+            vxFormUtil.WriteOneItemToRegistry(REG_LAST_FOLDER, Path.GetDirectoryName(path));
             // The menu is rebuilt from the registry just written, so it shows the new order and
             // page at once.
             PopulateRecentFilesMenu();
@@ -670,14 +670,14 @@ namespace drasaTro
         private string GetLastOpenFolder()
         {
             // 1. Dedicated "last folder" key — most reliable, written on every open/save
-            string lastFolder = telleBex.ReadOneItemFromRegistry(REG_LAST_FOLDER, "");
+            string lastFolder = vxFormUtil.ReadOneItemFromRegistry(REG_LAST_FOLDER, "");
             // A remembered folder that has since been deleted or disconnected is skipped, so the
             // dialog is not pointed at a path that is gone.
             if (!string.IsNullOrEmpty(lastFolder) && Directory.Exists(lastFolder))
                 return lastFolder;
 
             // 2. Folder of the currently loaded file (legacy path key kept in sync)
-            string lastFile = telleBex.ReadOneItemFromRegistry("imageFullPath", "");
+            string lastFile = vxFormUtil.ReadOneItemFromRegistry("imageFullPath", "");
             if (!string.IsNullOrEmpty(lastFile))
             {
                 string folder = Path.GetDirectoryName(lastFile);

@@ -6,7 +6,7 @@ using System.Threading.Tasks;
 
 namespace drasaTro
 {
-    public class MakeTransparentForm : Form
+    public partial class MakeTransparentForm : Form
     {
         private readonly Bitmap _original;
         private Bitmap _preview;

@@ -141,4 +141,23 @@ namespace drasaTro
 		}
 
 	} // end class PageNumberingSettings
+
+	/// <summary>Where the page number is drawn. The values are the ones stored under pageNumLocation.</summary>
+	public enum PageNumberLocation
+	{
+		BottomRight = 0,
+		BottomCenter = 1,
+		BottomLeft = 2,
+		TopRight = 3,
+		TopCenter = 4,
+		TopLeft = 5
+	}
+
+	/// <summary>Label drawn before the page number.</summary>
+	public enum PageNumberPrefix
+	{
+		None = 0,
+		Page,
+		Trang
+	}
 } // end namespace drasaTro
