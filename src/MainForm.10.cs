@@ -273,6 +273,15 @@ namespace drasaTro
         }
 
         /// <summary>
+        /// Slot 1..3 of the insert button's right-click menu. The key is the prefix plus the slot,
+        /// the same key that menu reads.
+        /// </summary>
+        private void SaveInsertQuickFolder(int slot, string folder)
+        {
+            vxFormUtil.WriteOneItemToRegistry(REG_INSERT_FOLDER_PREFIX + slot.ToString(), folder);
+        }
+
+        /// <summary>
         /// After SaveInsertFileSize there is at most one entry per path, so the first match is the
         /// latest placement. An entry whose W or H loaded as 0 counts as not found.
         /// </summary>
@@ -296,6 +305,23 @@ namespace drasaTro
                 }
             }
             return false;
+        }
+
+        /// <summary>
+        /// A file inserted before starts at the size it was last committed with. Otherwise the
+        /// native size is used, scaled down with its aspect kept when it is larger than the page,
+        /// so all handles stay on the page. Example: 3000x1500 on a 1240x1754 page gives 1240x620.
+        /// </summary>
+        private Size ResolveInsertStartSize(string sourcePath, int nativeWidth, int nativeHeight)
+        {
+            int top, left, w, h;
+            if (TryFindInsertFileSize(sourcePath, out top, out left, out w, out h))
+            {
+                return new Size(w, h);
+            }
+            double scale = Math.Min(1.0, Math.Min((double)originalImage.Width / nativeWidth, (double)originalImage.Height / nativeHeight));
+            // Never below the 8x8 minimum of NormalizeMainInsertRect.
+            return new Size(Math.Max(8, (int)Math.Round(nativeWidth * scale)), Math.Max(8, (int)Math.Round(nativeHeight * scale)));
         }
 
         /// <summary>
@@ -617,7 +643,7 @@ namespace drasaTro
                 case "miPageMovePages":
                     return "Move the current or checked page(s) to another position. / Di chuyển trang hiện tại hoặc các trang đã chọn.";
                 case "miPageDeleteCurPage":
-                    return "Delete the current page (coming soon — use Mark page delete). / Xóa trang hiện tại (sắp có — dùng Mark page delete).";
+                    return "Delete the current page, or the checked pages when several are checked. / Xóa trang hiện tại, hoặc các trang đã chọn khi chọn nhiều trang.";
                 case "miPageExtractPages":
                     return "Extract page(s) to a new PDF file. / Trích trang ra file PDF mới.";
                 case "miPageSplitPdf":

@@ -315,6 +315,21 @@ public partial class MainForm : Form
         SetToolsMenuEnabled(hasDoc && (this._mainZoomActual));
     }
 
+    // The continuous and two-page views need at least two pages of a PDF session. This runs on
+    // every menu refresh, so it only reads state.
+    private bool CanUseMultiPageView()
+    {
+        return this._isPdf && this.originalImage != null && this.pageFiles != null && this.pageFiles.Length >= 2;
+    }
+
+    // The mode items check themselves on click, so the marks are set again from the mode each time.
+    private void UpdateViewModeMenuChecks()
+    {
+        this.miViewModeSinglePage.Checked = _pageDisplayMode == PageDisplayMode.SinglePage;
+        this.miViewModeContinuous.Checked = _pageDisplayMode == PageDisplayMode.Continuous;
+        this.miViewModeTwoPages.Checked = _pageDisplayMode == PageDisplayMode.TwoPages;
+    }
+
     private void SetToolsMenuEnabled(bool canEditTools)
     {
         void setTree(ToolStripItemCollection items)
@@ -386,6 +401,148 @@ public partial class MainForm : Form
         }
 
         UpdateDivideRotateButtons();
+    }
+
+    /// <summary>
+    /// Rebuilds the Page menu for the current page each time it opens, from the same items as the
+    /// thumbnail context menu. The designer items it replaces have no Click handlers.
+    /// </summary>
+    private void MiPage_DropDownOpening(object sender, EventArgs e)
+    {
+        List<ToolStripItem> old = this.miPage.DropDownItems.Cast<ToolStripItem>().ToList();
+        this.miPage.DropDownItems.Clear();
+        old.ForEach(it => it.Dispose());
+        AppendPageMenuItems(this.miPage.DropDownItems, this.pageIndex);
+        WireMenuStatusTips(this.miPage.DropDownItems);
+    }
+
+    private void MiEdit_DropDownOpening(object sender, EventArgs e)
+    {
+        UpdateUndoRedoMenuState();
+        int checkedCount = this.lbImages.GetCheckedPageIndices().Length;
+        this.miEditSelectAll.Enabled = this._isPdf && this.pageFiles != null && this.pageFiles.Length > 0;
+        this.miEditDeselectAll.Enabled = checkedCount > 0;
+        this.miEditCropSelection.Enabled = this.originalImage != null && this.selRect.Width > 0 && this.selRect.Height > 0;
+        // RemovePagesByIndices keeps at least one page, so checking every page disables this.
+        this.miEditDeleteSelPages.Enabled = checkedCount >= 1 && checkedCount < this.pageFiles.Length;
+    }
+
+    /// <summary>A null menu (no row under the pointer) makes the thumbnail list show nothing.</summary>
+    private ContextMenuStrip BuildUnifiedPageContextMenu(int idx)
+    {
+        if (this.pageFiles == null || idx < 0 || idx >= this.pageFiles.Length)
+        {
+            return null;
+        }
+
+        ContextMenuStrip cms = new ContextMenuStrip();
+        AppendPageMenuItems(cms.Items, idx);
+        AttachContextMenuStatusTips(cms, false);
+        return cms;
+    }
+
+    /// <summary>
+    /// Page items for page <paramref name="idx"/>, shared by the thumbnail context menu and the
+    /// Page menu. Names match GetMenuTip. Items that need a page are disabled when idx is not one,
+    /// and PDF-only items are left out for image sessions.
+    /// </summary>
+    private void AppendPageMenuItems(ToolStripItemCollection items, int idx)
+    {
+        bool hasDoc = this.originalImage != null;
+        int count = this.pageFiles?.Length ?? 0;
+        bool hasPage = idx >= 0 && idx < count;
+        // "selected pages" labels and the block moved or cut follow ResolvePageOpIndices.
+        int[] sel = ResolvePageOpIndices(idx);
+        bool multi = sel.Length > 1;
+
+        ToolStripMenuItem add(ToolStripItemCollection to, string text, string name, bool enabled, Action action)
+        {
+            ToolStripMenuItem mi = new ToolStripMenuItem(text) { Name = name, Enabled = enabled };
+            if (action != null)
+            {
+                mi.Click += (_, __) => action();
+            }
+            to.Add(mi);
+            return mi;
+        }
+        // The page actions get the same arguments the thumbnail list would raise, taken at click
+        // time.
+        ThumbnailActionEventArgs arg() => new ThumbnailActionEventArgs(idx, this.pageFiles[idx], this.lbImages.IsPageChecked(idx));
+
+        ToolStripMenuItem insert = add(items, "Insert...", "miPageInsertGroup", hasDoc, null);
+        add(insert.DropDownItems, "Insert pages from another PDF file...", "miPageInsertPdf", hasDoc, () => InsertOrAppendFromPdf(true));
+        add(insert.DropDownItems, "Insert pages from other image files...", "miPageInsertImages", hasDoc, () => InsertOrAppendFromImages(true));
+        add(insert.DropDownItems, "Insert a blank page", "miPageInsertBlank", hasDoc, () => InsertOrAppendBlankPage(true));
+        ToolStripMenuItem append = add(items, "Append...", "miPageAppendGroup", hasDoc, null);
+        add(append.DropDownItems, "Append pages from another PDF file...", "miPageAppendPdf", hasDoc, () => InsertOrAppendFromPdf(false));
+        add(append.DropDownItems, "Append pages from other image files...", "miPageAppendImages", hasDoc, () => InsertOrAppendFromImages(false));
+        add(append.DropDownItems, "Append a blank page", "miPageAppendBlank", hasDoc, () => InsertOrAppendBlankPage(false));
+        items.Add(new ToolStripSeparator());
+        add(items, "CLEAR page background color", "miPageClearBg", hasPage, () => LbImages_ClearBgColor(this.lbImages, arg()));
+        items.Add(new ToolStripSeparator());
+        add(items, "Rotate page right 90°", "miPageRotateCW", hasPage, () => LbImages_RotateRight(this.lbImages, arg()));
+        add(items, "Rotate page left 90°", "miPageRotateCCW", hasPage, () => LbImages_RotateLeft(this.lbImages, arg()));
+        add(items, "Rotate page 180°", "miPageRotate180", hasPage, () => LbImages_Rotate180(this.lbImages, arg()));
+        items.Add(new ToolStripSeparator());
+        add(items, "Rotate page right 1°", "miPageDeskewRight", hasPage, () => LbImages_DeskewRight(this.lbImages, arg()));
+        add(items, "Rotate page left 1°", "miPageDeskewLeft", hasPage, () => LbImages_DeskewLeft(this.lbImages, arg()));
+        items.Add(new ToolStripSeparator());
+        add(items, "Edit page content", "miPageEdit", hasPage, () => LbImages_Edit(this.lbImages, arg()));
+        if (this._isPdf)
+        {
+            items.Add(new ToolStripSeparator());
+            add(items, "Select all pages", "miPageSelectAll", true, () => this.lbImages.SetAllPagesChecked(true));
+            add(items, "Deselect all pages", "miPageDeselectAll", true, () => this.lbImages.SetAllPagesChecked(false));
+            add(items, this.lbImages.IsPageChecked(idx) ? "Deselect page" : "Select page", "miPageSelectToggle", hasPage, () =>
+            {
+                // This does what the row's checkbox does: flip the tick, then raise the same event.
+                this.lbImages.TogglePageChecked(idx);
+                LbImages_SelectToggle(this.lbImages, arg());
+            });
+        }
+        items.Add(new ToolStripSeparator());
+        add(items, "Duplicate this page", "miPageDuplicate", hasPage, () => DuplicatePage(idx));
+        add(items, "Copy page(s)", "miPageCopy", hasPage, () => CopyPagesToClipboard(idx));
+        add(items, "Cut page(s)", "miPageCut", hasPage && sel.Length < count, () => CutPagesToClipboard(idx));
+        add(items, "Paste page(s) before this page", "miPagePaste", hasPage && this._pageClipboardFiles.Count > 0, () => PastePagesFromClipboard(idx));
+        if (this._isPdf)
+        {
+            items.Add(new ToolStripSeparator());
+            if (this.lbImages.IsItemMarkedDelete(idx))
+            {
+                add(items, "Unmark page delete", "miPageUnmarkDelete", hasPage, () => LbImages_UnmarkDelete(this.lbImages, arg()));
+            }
+            else
+            {
+                add(items, "Mark page delete", "miPageMarkDelete", hasPage, () => LbImages_MarkDelete(this.lbImages, arg()));
+            }
+            items.Add(new ToolStripSeparator());
+            add(items, multi ? "Move selected pages up" : "Move this page up", "miPageMoveUp",
+                hasPage && sel[0] > 0, () => LbImages_MoveUp(this.lbImages, arg()));
+            add(items, multi ? "Move selected pages down" : "Move this page down", "miPageMoveDown",
+                hasPage && sel[sel.Length - 1] < count - 1, () => LbImages_MoveDown(this.lbImages, arg()));
+            add(items, multi ? "Move selected pages to…" : "Move this page to…", "miPageMovePages",
+                hasPage && count >= 2, () => LbImages_MoveTo(this.lbImages, arg()));
+        }
+        items.Add(new ToolStripSeparator());
+        add(items, "Delete Current Page", "miPageDeleteCurPage", hasPage && sel.Length < count, () => DeletePages(sel));
+        if (this._isPdf)
+        {
+            add(items, multi ? "Extract selected pages… (*)" : "Extract this page… (*)", "miPageExtractPages",
+                hasPage, () => LbImages_Extract(this.lbImages, arg()));
+        }
+        items.Add(new ToolStripSeparator());
+        add(items, "Split at this page into 2 PDF files... (*)", "miPageSplitPdf", hasPage && idx > 0, () =>
+        {
+            if (!FeatureGate.TryUseRegisteredFeature(this, "miPageSplitPdf"))
+            {
+                return;
+            }
+            SplitAtPageIntoTwoPdfs(idx);
+            TrackPdfFeature("Split PDF");
+        });
+        items.Add(new ToolStripSeparator());
+        add(items, "Convert page to Grayscale", "miPageConvertGrayscale", hasPage, () => ConvertFocusPageToGrayscale(idx));
     }
 
     private void menuStrip1_ItemClicked(object sender, ToolStripItemClickedEventArgs e)

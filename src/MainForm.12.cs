@@ -651,7 +651,6 @@ namespace drasaTro
             // miPageDeleteCurPage
             // 
             this.miPageDeleteCurPage.Name = "miPageDeleteCurPage";
-            this.miPageDeleteCurPage.ShortcutKeys = System.Windows.Forms.Keys.Delete;
             this.miPageDeleteCurPage.Size = new System.Drawing.Size(279, 22);
             this.miPageDeleteCurPage.Text = "&Delete Current Page";
             // 

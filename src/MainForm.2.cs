@@ -142,6 +142,14 @@ namespace drasaTro
             miEdit.DropDownOpening += MiEdit_DropDownOpening;
             miEditUndo.Click += (s, ev) => PerformUndo();
             miEditRedo.Click += (s, ev) => PerformRedo();
+            // Ctrl+A reaches Select All even while the Edit menu is closed, so it checks the session
+            // itself.
+            miEditSelectAll.Click += (s, ev) => { if (_isPdf) lbImages.SetAllPagesChecked(true); };
+            miEditDeselectAll.Click += (s, ev) => lbImages.SetAllPagesChecked(false);
+            miEditCropSelection.Click += (s, ev) => ApplyCropFromUi();
+            // Only the ticked pages, even a single one. ResolvePageOpIndices would take the focus
+            // page then.
+            miEditDeleteSelPages.Click += (s, ev) => DeletePages(lbImages.GetCheckedPageIndices());
             UpdateUndoRedoMenuState();
             // The zoom commands do nothing until a page image is loaded.
             miViewZoomToFit.Click  += (s, ev) => { if (originalImage != null) ApplyMainZoomFitFromToolbar(); };
@@ -395,6 +403,98 @@ namespace drasaTro
                 return true;
             }
             return false;
+        }
+
+        private void ToggleFullScreen()
+        {
+            SetFullScreen(!_fullScreen);
+        }
+
+        private void SetFullScreen(bool on)
+        {
+            if (on == _fullScreen)
+                return;
+            _fullScreen = on;
+            // The chrome is hidden before the bounds change, so the resize that follows lays the
+            // page out in the whole screen.
+            menuStrip1.Visible = !on;
+            imageListPanel.Visible = !on;
+            bottomPanel.Visible = !on;
+            rightPanel.Visible = !on;
+            UpdateEditToolPanelVisibility();
+            if (on)
+            {
+                _fullScreenPrevState = WindowState;
+                _fullScreenPrevBorder = FormBorderStyle;
+                _fullScreenPrevBounds = WindowState == FormWindowState.Normal ? Bounds : RestoreBounds;
+                _fullScreenPrevMinSize = MinimumSize;
+                _fullScreenPrevTopMost = TopMost;
+                WindowState = FormWindowState.Normal;
+                FormBorderStyle = FormBorderStyle.None;
+                // The designer's minimum size is taller than some screens, so it is cleared here.
+                MinimumSize = Size.Empty;
+                Bounds = Screen.FromControl(this).Bounds;
+                TopMost = true;
+                if (_fullScreenHint == null)
+                {
+                    _fullScreenHint = new Label
+                    {
+                        AutoSize = true,
+                        BackColor = Color.FromArgb(48, 48, 48),
+                        ForeColor = Color.White,
+                        Padding = new Padding(12, 6, 12, 6),
+                        Text = "Press Esc or F11 to exit full screen / Nhấn Esc hoặc F11 để thoát toàn màn hình"
+                    };
+                    Controls.Add(_fullScreenHint);
+                    _fullScreenHintTimer = new System.Windows.Forms.Timer { Interval = 3000 };
+                    _fullScreenHintTimer.Tick += (s, ev) => { _fullScreenHintTimer.Stop(); _fullScreenHint.Visible = false; };
+                }
+                _fullScreenHint.Location = new Point((ClientSize.Width - _fullScreenHint.Width) / 2, 24);
+                _fullScreenHint.Visible = true;
+                _fullScreenHint.BringToFront();
+                _fullScreenHintTimer.Stop();
+                _fullScreenHintTimer.Start();
+            }
+            else
+            {
+                FormBorderStyle = _fullScreenPrevBorder;
+                TopMost = _fullScreenPrevTopMost;
+                MinimumSize = _fullScreenPrevMinSize;
+                Bounds = _fullScreenPrevBounds;
+                WindowState = _fullScreenPrevState;
+                lblAlwaysOnTop.Text = TopMost ? "🔒" : "🔓";
+                _fullScreenHintTimer.Stop();
+                _fullScreenHint.Visible = false;
+            }
+            RefreshMenuEnabledState();
+            Activate();
+        }
+
+        /// <summary>
+        /// FullScreenPageWheelFilter calls this for every wheel message in the application. It
+        /// takes the same guards as TryHandleFullScreenPageKeys, and true swallows the message.
+        /// </summary>
+        private bool TryHandleFullScreenPageWheel(int delta)
+        {
+            if (!_fullScreen)
+                return false;
+            // The continuous view scrolls with the wheel itself.
+            if (_pageDisplayMode == PageDisplayMode.Continuous)
+                return false;
+            if (_mainTextActive || _mainTextCreating)
+                return false;
+            if (pageFiles == null || pageFiles.Length == 0)
+                return false;
+            if (Form.ActiveForm != null && Form.ActiveForm != this)
+                return false;
+            // Ctrl+wheel is left to zoom.
+            if (delta == 0 || (Control.ModifierKeys & Keys.Control) != 0)
+                return false;
+            if (delta > 0)
+                GotoPrevPage();
+            else
+                GotoNextPage();
+            return true;
         }
 
         protected override void OnPreviewKeyDown(PreviewKeyDownEventArgs e)

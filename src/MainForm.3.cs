@@ -215,8 +215,9 @@ namespace drasaTro
 
         void UpdateEditToolPanelVisibility()
         {
+            // Full screen keeps the toolbar hidden while pages are loaded.
             if (mainEditToolPanel != null)
-                mainEditToolPanel.Visible = true;
+                mainEditToolPanel.Visible = !_fullScreen;
             bool hasDoc = originalImage != null;
             if (btnMainZoomFit != null)
                 btnMainZoomFit.Visible = hasDoc;

@@ -161,6 +161,11 @@ namespace drasaTro
 			if (pageIndex < 0 && pageFiles.Length > 0)
 				pageIndex = 0;
 		}
+		// In the two-page view one step moves a whole spread.
+		private int PageNavStep()
+		{
+			return _pageDisplayMode == PageDisplayMode.TwoPages ? 2 : 1;
+		}
 		private void GotoPrevPage()
 		{
 			if (pageFiles == null || pageFiles.Length == 0)
@@ -983,6 +988,596 @@ namespace drasaTro
 				navigating = false;
 			}
 		}
+		private void LbImages_RotateRight(object sender, ThumbnailActionEventArgs e)
+		{
+			if (e.ItemIndex == pageIndex)
+				RotateCurrentPage(RotateFlipType.Rotate90FlipNone);
+			else
+				ApplyRotateToPage(e.ItemIndex, RotateFlipType.Rotate90FlipNone);
+		}
+		private void LbImages_RotateLeft(object sender, ThumbnailActionEventArgs e)
+		{
+			if (e.ItemIndex == pageIndex)
+				RotateCurrentPage(RotateFlipType.Rotate270FlipNone);
+			else
+				ApplyRotateToPage(e.ItemIndex, RotateFlipType.Rotate270FlipNone);
+		}
+		private void LbImages_Rotate180(object sender, ThumbnailActionEventArgs e)
+		{
+			if (e.ItemIndex == pageIndex)
+				RotateCurrentPage(RotateFlipType.Rotate180FlipNone);
+			else
+				ApplyRotateToPage(e.ItemIndex, RotateFlipType.Rotate180FlipNone);
+		}
+		private void LbImages_DeskewRight(object sender, ThumbnailActionEventArgs e)
+		{
+			// A positive angle turns the page clockwise.
+			if (e.ItemIndex == pageIndex)
+				DeskewCurrentPage(1f);
+			else
+				ApplyDeskewToPage(e.ItemIndex, 1f);
+		}
+		private void LbImages_DeskewLeft(object sender, ThumbnailActionEventArgs e)
+		{
+			if (e.ItemIndex == pageIndex)
+				DeskewCurrentPage(-1f);
+			else
+				ApplyDeskewToPage(e.ItemIndex, -1f);
+		}
+		private void LbImages_Edit(object sender, ThumbnailActionEventArgs e)
+		{
+			// Editing happens in the single-page view at 100%.
+			if (_pageDisplayMode != PageDisplayMode.SinglePage)
+				SetPageDisplayMode(PageDisplayMode.SinglePage);
+			LbImages_NavigateTo(e.ItemIndex);
+			EnterPageEditMode();
+		}
+		private void LbImages_ClearBgColor(object sender, ThumbnailActionEventArgs e)
+		{
+			ClearPageBackground(e.ItemIndex);
+		}
+		private void LbImages_SelectToggle(object sender, ThumbnailActionEventArgs e)
+		{
+			// The list has already flipped the tick before raising this event, and the shown page
+			// stays as it is.
+			int n = lbImages.GetCheckedPageIndices().Length;
+			SetStatusTip("Page " + (e.ItemIndex + 1) + (e.IsChecked ? " selected" : " deselected") + " – " + n + " page(s) checked. / " +
+				"Trang " + (e.ItemIndex + 1) + (e.IsChecked ? " đã chọn" : " đã bỏ chọn") + " – " + n + " trang được chọn.");
+		}
+		private void LbImages_MarkDelete(object sender, ThumbnailActionEventArgs e)
+		{
+			// At least one page stays unmarked, because a save with every page marked writes
+			// nothing.
+			if (lbImages.GetMarkedDeleteIndices().Length + 1 >= pageFiles.Length)
+			{
+				SetStatusTip("At least one page must be kept. / Phải giữ lại ít nhất một trang.");
+				return;
+			}
+			lbImages.MarkDeleteItem(e.ItemIndex);
+			// Repaints the cross drawn over a marked current page.
+			pbMain.Invalidate();
+			MarkDocumentDirty(e.ItemIndex);
+			SetStatusTip("Page marked for deletion when saving. / Trang được đánh dấu xóa khi lưu.");
+		}
+		private void LbImages_UnmarkDelete(object sender, ThumbnailActionEventArgs e)
+		{
+			lbImages.UnmarkDeleteItem(e.ItemIndex);
+			pbMain.Invalidate();
+			MarkDocumentDirty(e.ItemIndex);
+			SetStatusTip("Page unmarked for deletion when saving. / Trang được bỏ đánh dấu xóa khi lưu.");
+		}
+		private void LbImages_Extract(object sender, ThumbnailActionEventArgs e)
+		{
+			if (!FeatureGate.TryUseRegisteredFeature(this, "miPageExtractPages"))
+				return;
+			int[] ix = ResolvePageOpIndices(e.ItemIndex);
+			try
+			{
+				FlushCurrentPageToWorkingFile();
+			}
+			catch
+			{
+			}
+			using (SaveFileDialog sfd = new SaveFileDialog())
+			{
+				// One page suggests name_p7.pdf, several suggest name_extract.pdf, next to the
+				// source PDF when there is one.
+				string baseName = string.IsNullOrEmpty(_pdfSourcePath) ? "document" : Path.GetFileNameWithoutExtension(_pdfSourcePath);
+				sfd.Title = "Extract page(s) to PDF…";
+				sfd.Filter = "PDF Document|*.pdf";
+				sfd.FileName = baseName + (ix.Length == 1 ? "_p" + (ix[0] + 1) : "_extract") + ".pdf";
+				if (!string.IsNullOrEmpty(_pdfSourcePath))
+					sfd.InitialDirectory = Path.GetDirectoryName(_pdfSourcePath);
+				if (sfd.ShowDialog(this) != DialogResult.OK)
+					return;
+				try
+				{
+					using (PdfSharp.Pdf.PdfDocument doc = new PdfSharp.Pdf.PdfDocument())
+					{
+						ConfigurePdfImageCompression(doc);
+						foreach (int i in ix)
+							AddWorkingPageToPdf(doc, pageFiles[i]);
+						doc.Save(sfd.FileName);
+					}
+					TrackPdfFeature("Extract pages");
+					MessageBox.Show("Extracted " + ix.Length + " page(s) to:\n" + sfd.FileName, this.Text, MessageBoxButtons.OK, MessageBoxIcon.Information);
+				}
+				catch (Exception ex)
+				{
+					MessageBox.Show("Extract failed:\n" + ex.Message, this.Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
+				}
+			}
+		}
+		private void LbImages_MoveUp(object sender, ThumbnailActionEventArgs e)
+		{
+			MovePagesOneStep(e.ItemIndex, -1);
+		}
+		private void LbImages_MoveDown(object sender, ThumbnailActionEventArgs e)
+		{
+			MovePagesOneStep(e.ItemIndex, 1);
+		}
+		private void LbImages_MoveTo(object sender, ThumbnailActionEventArgs e)
+		{
+			int[] srcs = ResolvePageOpIndices(e.ItemIndex);
+			// The dialog's tiles are read from the files, so the shown page's edits go there
+			// first.
+			try
+			{
+				FlushCurrentPageToWorkingFile();
+			}
+			catch
+			{
+			}
+			using (var dlg = new MovePageDialog(pageFiles, srcs))
+			{
+				if (dlg.ShowDialog(this) != DialogResult.OK || dlg.DestinationIndex < 0)
+					return;
+				// DestinationIndex counts in the order before the move, so the target page is
+				// found again by path once the moved pages are out of the list.
+				string destPath = pageFiles[dlg.DestinationIndex];
+				string[] moved = srcs.Select(i => pageFiles[i]).ToArray();
+				var order = new List<string>(pageFiles);
+				order.RemoveAll(p => moved.Contains(p));
+				int pos = order.IndexOf(destPath) + (dlg.MoveBefore ? 0 : 1);
+				order.InsertRange(pos, moved);
+				if (order.SequenceEqual(pageFiles))
+					return;
+				ReorderPages(order, moved[0], moved.Length > 1 ? Enumerable.Range(pos, moved.Length) : Enumerable.Empty<int>());
+				SetStatusTip("Moved " + moved.Length + " page(s). / Đã di chuyển " + moved.Length + " trang.");
+			}
+		}
+		/// <summary>
+		/// Moves the clicked page, or the checked pages when several are checked, one place up
+		/// (step -1) or down (step 1).
+		/// </summary>
+		private void MovePagesOneStep(int idx, int step)
+		{
+			int[] sel = ResolvePageOpIndices(idx);
+			if (sel.Length == 0 || sel[0] + step < 0 || sel[sel.Length - 1] + step >= pageFiles.Length)
+				return;
+			if (sel.Length == 1)
+			{
+				int b = idx + step;
+				SwapPagesByIndex(idx, b);
+				PushUndoEntry(new SwapPagesUndoEntry(idx, b));
+				InvalidateImageSourceMap();
+				MarkDocumentDirty();
+				// SwapPagesByIndex shows the upper of the two places; the view follows the moved
+				// page.
+				LbImages_NavigateTo(b);
+				return;
+			}
+			// Up swaps from the first checked page on, down from the last, so a block of checked
+			// pages moves as a whole.
+			var order = new List<string>(pageFiles);
+			foreach (int s in step < 0 ? sel : Enumerable.Reverse(sel))
+			{
+				string t = order[s];
+				order[s] = order[s + step];
+				order[s + step] = t;
+			}
+			ReorderPages(order, order[sel[0] + step], sel.Select(s => s + step));
+		}
+		/// <summary>
+		/// Puts the pages in the given order with one undo step, shows <paramref name="active"/>
+		/// and ticks the pages at <paramref name="checkAfter"/> again, because SetFiles clears the
+		/// ticks.
+		/// </summary>
+		private void ReorderPages(List<string> order, string active, IEnumerable<int> checkAfter)
+		{
+			// Snapshots and focus are taken while the files still have their old names.
+			string[] before = SnapshotAllPagesInOrder();
+			int focusBefore = pageIndex;
+			pageFiles = order.ToArray();
+			RenamePageFilesInOrder(ref pageFiles, ref active);
+			InvalidateImageSourceMap();
+			PushUndoEntry(new PageOrderUndoEntry(before, focusBefore));
+			ReloadPagesAfterStructuralUndo(Array.IndexOf(pageFiles, active));
+			foreach (int i in checkAfter)
+				lbImages.TogglePageChecked(i);
+			MarkDocumentDirty();
+		}
+		private void InitDocViewPanel()
+		{
+			_docViewPanel = new DocViewHost { Dock = DockStyle.Fill, Visible = false, BackColor = Color.DimGray };
+			_docViewVScroll = new VScrollBar { Dock = DockStyle.Right, Visible = false };
+			_docViewVScroll.ValueChanged += (s, ev) =>
+			{
+				if (!_docViewScrollSync)
+					SetDocViewScrollY(_docViewVScroll.Value);
+			};
+			_docViewPanel.Controls.Add(_docViewVScroll);
+			_docViewPanel.Paint += DocViewPanel_Paint;
+			_docViewPanel.MouseDown += DocViewPanel_MouseDown;
+			_docViewPanel.Resize += (s, ev) =>
+			{
+				if (_docViewNatSize != null)
+					LayoutDocView();
+			};
+			// The wheel scrolls the continuous view by the Up/Down key step per notch, and turns
+			// the spread in the two-page view.
+			_docViewPanel.WheelDelta = d =>
+			{
+				if (_pageDisplayMode == PageDisplayMode.Continuous)
+					SetDocViewScrollY(_docViewScrollY - d * Math.Max(48, _docViewPanel.ClientSize.Height / 8) / 120);
+				else if (d > 0)
+					GotoPrevPage();
+				else if (d < 0)
+					GotoNextPage();
+			};
+			_docViewLoadTimer = new System.Windows.Forms.Timer { Interval = 120 };
+			_docViewLoadTimer.Tick += (s, ev) => LoadDocViewVisiblePages();
+			// Added last, the panel would dock first and cover the menu and side panels. At the
+			// front it docks last and fills the same area as mainImageScrollPanel.
+			Controls.Add(_docViewPanel);
+			_docViewPanel.BringToFront();
+		}
+
+		private void TearDownDocView()
+		{
+			_docViewLoadTimer.Stop();
+			DisposeDocViewCache();
+			_docViewCache = null;
+			_docViewNatSize = null;
+			_docViewPageList = null;
+			_docViewPageRects = null;
+			_docViewScrollY = 0;
+			_docViewSpreadBase = -1;
+			_docViewVScroll.Visible = false;
+			_docViewPanel.Visible = false;
+		}
+
+		private void SetPageDisplayMode(PageDisplayMode mode)
+		{
+			if (mode != PageDisplayMode.SinglePage && !CanUseMultiPageView())
+				mode = PageDisplayMode.SinglePage;
+			// The mode items check themselves on click, so the marks are always set again.
+			if (mode == _pageDisplayMode)
+			{
+				UpdateViewModeMenuChecks();
+				return;
+			}
+			if (_pageDisplayMode == PageDisplayMode.SinglePage)
+			{
+				// Editing happens only in the single-page view. Its state ends here, and pending
+				// edits go to the page file, which is what the other views draw.
+				CancelMainTextEntry();
+				if (_mainEditTool != MainEditTool.None)
+				{
+					_mainEditTool = MainEditTool.None;
+					ClearInsertImageBitmaps();
+					_mainInsertImagePlaced = false;
+					_mainInsertImageRect = Rectangle.Empty;
+					RefreshMainToolHighlights();
+				}
+				ClearSelection();
+				ExitDivideMode();
+				try
+				{
+					FlushCurrentPageToWorkingFile();
+				}
+				catch
+				{
+				}
+				// Leaves actual size, so the edit tools are not offered over the hidden canvas.
+				ApplyMainZoomFit();
+			}
+			_pageDisplayMode = mode;
+			if (mode == PageDisplayMode.SinglePage)
+			{
+				TearDownDocView();
+				pbMain.Visible = true;
+				// LoadImageFromPath does not fit pages while another view is shown.
+				ApplyMainZoomFit();
+			}
+			else
+			{
+				if (_docViewPageList != pageFiles)
+					ReadDocViewPages();
+				if (mode == PageDisplayMode.TwoPages)
+					_docViewSpreadBase = pageIndex;
+				_docViewVScroll.Visible = mode == PageDisplayMode.Continuous;
+				_docViewPanel.Visible = true;
+				pbMain.Visible = false;
+				_docViewScrollY = 0;
+				LayoutDocView();
+				// The continuous view opens with the current page at the top.
+				if (mode == PageDisplayMode.Continuous)
+				{
+					SetDocViewScrollY(_docViewPageRects[pageIndex].Top - DocViewGap);
+					// Mono sends the wheel to the focused control. The panel cannot take focus,
+					// but a wheel the scroll bar leaves unhandled goes on to the panel.
+					_docViewVScroll.Focus();
+				}
+				_docViewPanel.Invalidate();
+			}
+			RefreshMenuEnabledState();
+			UpdateEditToolPanelVisibility();
+			RefreshStatusSuggestion();
+		}
+
+		/// <summary>
+		/// Reads every page's pixel size without decoding it and starts an empty image cache for
+		/// the current page list.
+		/// </summary>
+		private void ReadDocViewPages()
+		{
+			DisposeDocViewCache();
+			_docViewNatSize = new Size[pageFiles.Length];
+			for (int i = 0; i < pageFiles.Length; i++)
+			{
+				try
+				{
+					using (var fs = new FileStream(pageFiles[i], FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+					using (var img = Image.FromStream(fs, false, false))
+						_docViewNatSize[i] = img.Size;
+				}
+				catch
+				{
+					// A page file that cannot be read is laid out with A4 proportions.
+					_docViewNatSize[i] = new Size(210, 297);
+				}
+			}
+			_docViewCache = new Image[pageFiles.Length];
+			_docViewPageList = pageFiles;
+		}
+
+		/// <summary>
+		/// Computes each page's rect in panel client coordinates for the current mode. Continuous
+		/// stacks the pages at the column width and clamps the scroll offset; two pages fits the
+		/// spread at _docViewSpreadBase and leaves every other rect empty.
+		/// </summary>
+		private void LayoutDocView()
+		{
+			Size client = _docViewPanel.ClientSize;
+			_docViewPageRects = new Rectangle[_docViewNatSize.Length];
+			if (_pageDisplayMode == PageDisplayMode.Continuous)
+			{
+				_docViewColW = Math.Max(1, client.Width - _docViewVScroll.Width - 2 * DocViewPad);
+				int top = DocViewGap;
+				for (int i = 0; i < _docViewNatSize.Length; i++)
+				{
+					int h = Math.Max(1, _docViewNatSize[i].Height * _docViewColW / _docViewNatSize[i].Width);
+					_docViewPageRects[i] = new Rectangle(DocViewPad, top, _docViewColW, h);
+					top += h + DocViewGap;
+				}
+				_docViewContentH = top;
+				_docViewScrollY = Math.Max(0, Math.Min(_docViewScrollY, _docViewContentH - client.Height));
+				for (int i = 0; i < _docViewPageRects.Length; i++)
+					_docViewPageRects[i].Offset(0, -_docViewScrollY);
+				// The largest value the bar reaches is Maximum - LargeChange + 1, which is the
+				// clamp above.
+				_docViewScrollSync = true;
+				try
+				{
+					_docViewVScroll.Maximum = Math.Max(0, _docViewContentH - 1);
+					_docViewVScroll.LargeChange = Math.Max(1, client.Height);
+					_docViewVScroll.SmallChange = 48;
+					_docViewVScroll.Value = _docViewScrollY;
+				}
+				finally
+				{
+					_docViewScrollSync = false;
+				}
+			}
+			else
+			{
+				int slotW = Math.Max(1, (client.Width - 2 * DocViewPad - DocViewGap) / 2);
+				int slotH = Math.Max(1, client.Height - 2 * DocViewPad);
+				for (int k = 0; k < 2 && _docViewSpreadBase + k < _docViewNatSize.Length; k++)
+				{
+					Size nat = _docViewNatSize[_docViewSpreadBase + k];
+					double scale = Math.Min((double)slotW / nat.Width, (double)slotH / nat.Height);
+					int w = Math.Max(1, (int)(nat.Width * scale));
+					int h = Math.Max(1, (int)(nat.Height * scale));
+					// Both pages meet at the middle gutter; a lone last page stays on the left.
+					int x = k == 0 ? DocViewPad + slotW - w : DocViewPad + slotW + DocViewGap;
+					_docViewPageRects[_docViewSpreadBase + k] = new Rectangle(x, DocViewPad + (slotH - h) / 2, w, h);
+				}
+			}
+		}
+
+		private void SetDocViewScrollY(int y)
+		{
+			// Clamped first, so End's int.MaxValue never takes part in arithmetic.
+			y = Math.Max(0, Math.Min(y, _docViewContentH - _docViewPanel.ClientSize.Height));
+			if (y == _docViewScrollY)
+				return;
+			_docViewScrollY = y;
+			LayoutDocView();
+			// Pages are decoded once scrolling pauses.
+			_docViewLoadTimer.Stop();
+			_docViewLoadTimer.Start();
+			_docViewPanel.Invalidate();
+		}
+
+		private void SyncDocViewAfterPageChange()
+		{
+			// A document that no longer has two pages goes back to the single-page view, whose
+			// menu items would otherwise stay disabled.
+			if (!CanUseMultiPageView())
+			{
+				SetPageDisplayMode(PageDisplayMode.SinglePage);
+				return;
+			}
+			if (_docViewPageList != pageFiles)
+				ReadDocViewPages();
+			// The current page's file was just loaded and may have been rewritten.
+			_docViewCache[pageIndex]?.Dispose();
+			_docViewCache[pageIndex] = null;
+			_docViewNatSize[pageIndex] = originalImage.Size;
+			if (_pageDisplayMode == PageDisplayMode.TwoPages
+				&& pageIndex != _docViewSpreadBase && pageIndex != _docViewSpreadBase + 1)
+			{
+				// The new spread keeps the left/right parity of the old one.
+				_docViewSpreadBase = Math.Max(0, pageIndex - ((pageIndex - _docViewSpreadBase) & 1));
+			}
+			LayoutDocView();
+			// A page chosen by a click in the view is not scrolled; one reached otherwise is
+			// brought to the top unless it is already fully shown.
+			if (_pageDisplayMode == PageDisplayMode.Continuous && !_docViewBuilding
+				&& !_docViewPanel.ClientRectangle.Contains(_docViewPageRects[pageIndex]))
+			{
+				SetDocViewScrollY(_docViewPageRects[pageIndex].Top + _docViewScrollY - DocViewGap);
+			}
+			_docViewPanel.Invalidate();
+		}
+
+		private void DisposeDocViewCache()
+		{
+			if (_docViewCache == null)
+				return;
+			for (int i = 0; i < _docViewCache.Length; i++)
+			{
+				_docViewCache[i]?.Dispose();
+				_docViewCache[i] = null;
+			}
+		}
+
+		/// <summary>
+		/// Load timer tick: decodes the shown pages and DocViewCachePadPages on each side, then
+		/// drops the cached pages farthest outside that range while more than DocViewCacheMax are
+		/// kept.
+		/// </summary>
+		private void LoadDocViewVisiblePages()
+		{
+			_docViewLoadTimer.Stop();
+			int first = -1, last = -1;
+			for (int i = 0; i < _docViewPageRects.Length; i++)
+			{
+				if (_docViewPageRects[i].IntersectsWith(_docViewPanel.ClientRectangle))
+				{
+					if (first < 0)
+						first = i;
+					last = i;
+				}
+			}
+			if (first < 0)
+				return;
+			int lo = Math.Max(0, first - DocViewCachePadPages);
+			int hi = Math.Min(_docViewCache.Length - 1, last + DocViewCachePadPages);
+			bool loaded = false;
+			for (int i = lo; i <= hi; i++)
+			{
+				if (_docViewCache[i] != null)
+					continue;
+				// The unlocked loader leaves the file free for in-place rewrites. A page whose file
+				// is missing keeps its placeholder.
+				try
+				{
+					_docViewCache[i] = LoadBitmapUnlocked(pageFiles[i]);
+					loaded = true;
+				}
+				catch
+				{
+				}
+			}
+			int count = _docViewCache.Count(c => c != null);
+			while (count > DocViewCacheMax)
+			{
+				int far = -1, farDist = 0;
+				for (int i = 0; i < _docViewCache.Length; i++)
+				{
+					int dist = i < lo ? lo - i : i - hi;
+					if (_docViewCache[i] != null && dist > farDist)
+					{
+						far = i;
+						farDist = dist;
+					}
+				}
+				if (far < 0)
+					break;
+				_docViewCache[far].Dispose();
+				_docViewCache[far] = null;
+				count--;
+			}
+			if (loaded)
+				_docViewPanel.Invalidate();
+		}
+
+		private void DocViewPanel_Paint(object sender, PaintEventArgs e)
+		{
+			if (_docViewPageRects == null)
+				return;
+			bool pending = false;
+			for (int i = 0; i < _docViewPageRects.Length; i++)
+			{
+				Rectangle r = _docViewPageRects[i];
+				if (r.IsEmpty || !r.IntersectsWith(e.ClipRectangle))
+					continue;
+				// The current page is drawn from the loaded bitmap; the others come from the cache,
+				// with a numbered placeholder until the load timer has decoded them.
+				Image img = i == pageIndex ? originalImage : _docViewCache[i];
+				if (img != null)
+					e.Graphics.DrawImage(img, r);
+				else
+				{
+					e.Graphics.FillRectangle(Brushes.White, r);
+					TextRenderer.DrawText(e.Graphics, (i + 1).ToString(), Font, r, Color.Gray,
+						TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter);
+					pending = true;
+				}
+				// Pages marked for deletion get the same veil and cross as in PictureBox1_Paint.
+				if (_isPdf && lbImages.IsItemMarkedDelete(i))
+				{
+					using (var brush = new SolidBrush(Color.FromArgb(120, 200, 200, 200)))
+						e.Graphics.FillRectangle(brush, r);
+					using (var pen = new Pen(Color.Black, 6))
+					{
+						pen.StartCap = LineCap.Round;
+						pen.EndCap   = LineCap.Round;
+						e.Graphics.DrawLine(pen, r.Left + 8, r.Top + 8, r.Right - 8, r.Bottom - 8);
+						e.Graphics.DrawLine(pen, r.Right - 8, r.Top + 8, r.Left + 8, r.Bottom - 8);
+					}
+				}
+				if (i == pageIndex)
+				{
+					using (var pen = new Pen(Color.DodgerBlue, 3))
+						e.Graphics.DrawRectangle(pen, Rectangle.Inflate(r, 2, 2));
+				}
+			}
+			if (pending)
+				_docViewLoadTimer.Start();
+		}
+
+		private void DocViewPanel_MouseDown(object sender, MouseEventArgs e)
+		{
+			int idx = Array.FindIndex(_docViewPageRects, r => r.Contains(e.Location));
+			// Clicking the panel does not move focus by itself, see SetPageDisplayMode.
+			_docViewVScroll.Focus();
+			if (idx < 0)
+				return;
+			// The flag tells SyncDocViewAfterPageChange not to scroll the clicked page.
+			_docViewBuilding = true;
+			try
+			{
+				LbImages_NavigateTo(idx);
+			}
+			finally
+			{
+				_docViewBuilding = false;
+			}
+		}
 		private void ApplyRotateToPage(int idx, RotateFlipType rft)
 		{
 			if (pageFiles == null || idx < 0 || idx >= pageFiles.Length)
@@ -1005,10 +1600,10 @@ namespace drasaTro
 				// The snapshot is taken from the file before it changes. It is skipped while an
 				// undo is being applied, so undo does not record itself.
 				string undoSnap = !_undoApplying ? CreateUndoSnapshotFromFile(path) : null;
-				using (Bitmap img = new Bitmap(path))
+				using (Bitmap img = LoadBitmapUnlocked(path))
 				{
 					img.RotateFlip(rft);
-					img.Save(path);
+					SaveWorkingImage(img, path);
 				}
 				if (undoSnap != null)
 					PushUndoEntry(new PageContentUndoEntry(idx, undoSnap));
@@ -1030,6 +1625,69 @@ namespace drasaTro
 			catch (Exception ex)
 			{
 				MessageBox.Show("Rotate failed: " + ex.Message);
+			}
+		}
+		private void ApplyDeskewToPage(int idx, float angle)
+		{
+			if (pageFiles == null || idx < 0 || idx >= pageFiles.Length)
+					return;
+			string path = pageFiles[idx];
+			try
+			{
+				// As in ApplyRotateToPage, the current page's unsaved edits are written to disk
+				// first, because the rotation starts from the file.
+				if (idx == pageIndex)
+				{
+					try
+					{
+						FlushCurrentPageToWorkingFile();
+					}
+					catch
+					{
+					}
+				}
+				string undoSnap = !_undoApplying ? CreateUndoSnapshotFromFile(path) : null;
+				using (Bitmap src = LoadBitmapUnlocked(path))
+				{
+					// Same bounding box and transform as DeskewCurrentPage.
+					int w = src.Width;
+					int h = src.Height;
+					double rad = angle * Math.PI / 180.0;
+					double cos = Math.Abs(Math.Cos(rad));
+					double sin = Math.Abs(Math.Sin(rad));
+					int newW = (int)(w * cos + h * sin);
+					int newH = (int)(w * sin + h * cos);
+					using (Bitmap result = new Bitmap(newW, newH, PixelFormat.Format32bppArgb))
+					{
+						result.SetResolution(src.HorizontalResolution, src.VerticalResolution);
+						using (Graphics g = Graphics.FromImage(result))
+						{
+							g.Clear(Color.White);
+							g.TranslateTransform(newW / 2f, newH / 2f);
+							g.RotateTransform(angle);
+							g.TranslateTransform(-w / 2f, -h / 2f);
+							g.InterpolationMode = InterpolationMode.HighQualityBicubic;
+							g.DrawImage(src, 0, 0);
+						}
+						SaveWorkingImage(result, path);
+					}
+				}
+				if (undoSnap != null)
+					PushUndoEntry(new PageContentUndoEntry(idx, undoSnap));
+				lbImages.RefreshThumbnail(idx);
+				if (idx == pageIndex)
+				{
+					originalImage?.Dispose();
+					originalImage = LoadBitmapUnlocked(path);
+					pbMain.Image = originalImage;
+					selRect = Rectangle.Empty;
+					pbMain.Invalidate();
+				}
+				MarkDocumentDirty(idx);
+			}
+			catch (Exception ex)
+			{
+				MessageBox.Show("Deskew failed: " + ex.Message);
 			}
 		}
 	}

@@ -46,6 +46,96 @@ namespace drasaTro
         }
 
         /// <summary>
+        /// Tools ▸ Page numbering: asks for the settings (kept under the REG_PAGENUM_* names) and
+        /// stamps the number on every page, as one undo step.
+        /// </summary>
+        private void OpenPageNumberingDialog()
+        {
+            if (!_isPdf || pageFiles == null || pageFiles.Length == 0)
+                return;
+            if (!FeatureGate.TryUseRegisteredFeature(this, "miToolsPageNumbering"))
+                return;
+
+            // A missing or unreadable value keeps the default of PageNumberingSettings.
+            int readInt(string name, int fallback)
+            {
+                int v;
+                return int.TryParse(vxFormUtil.ReadOneItemFromRegistry(name, ""), out v) ? v : fallback;
+            }
+            var initial = new PageNumberingSettings();
+            initial.Location = (PageNumberLocation)readInt(REG_PAGENUM_LOC, (int)initial.Location);
+            initial.ShowTotal = readInt(REG_PAGENUM_TOTAL, 0) == 1;
+            initial.SkipBeforePage = readInt(REG_PAGENUM_SKIP, initial.SkipBeforePage);
+            initial.StartAtPage = readInt(REG_PAGENUM_START, initial.StartAtPage);
+            PageNumberPrefix prefix;
+            if (Enum.TryParse(vxFormUtil.ReadOneItemFromRegistry(REG_PAGENUM_PREFIX, ""), out prefix))
+                initial.Prefix = prefix;
+            initial.FontSize = readInt(REG_PAGENUM_FONT, initial.FontSize);
+            initial.OffsetX = readInt(REG_PAGENUM_OX, initial.OffsetX);
+            initial.OffsetY = readInt(REG_PAGENUM_OY, initial.OffsetY);
+            string color = vxFormUtil.ReadOneItemFromRegistry(REG_PAGENUM_COLOR, "");
+            if (!string.IsNullOrEmpty(color))
+                initial.FontColor = ColorTranslator.FromHtml(color);
+
+            PageNumberingSettings s;
+            using (var dlg = new PageNumberingForm(initial, pageFiles.Length))
+            {
+                if (dlg.ShowDialog(this) != DialogResult.OK)
+                    return;
+                s = dlg.Settings;
+            }
+            vxFormUtil.WriteOneItemToRegistry(REG_PAGENUM_LOC, ((int)s.Location).ToString());
+            vxFormUtil.WriteOneItemToRegistry(REG_PAGENUM_TOTAL, s.ShowTotal ? "1" : "0");
+            vxFormUtil.WriteOneItemToRegistry(REG_PAGENUM_SKIP, s.SkipBeforePage.ToString());
+            vxFormUtil.WriteOneItemToRegistry(REG_PAGENUM_START, s.StartAtPage.ToString());
+            vxFormUtil.WriteOneItemToRegistry(REG_PAGENUM_PREFIX, s.Prefix.ToString());
+            vxFormUtil.WriteOneItemToRegistry(REG_PAGENUM_FONT, s.FontSize.ToString());
+            vxFormUtil.WriteOneItemToRegistry(REG_PAGENUM_OX, s.OffsetX.ToString());
+            vxFormUtil.WriteOneItemToRegistry(REG_PAGENUM_OY, s.OffsetY.ToString());
+            vxFormUtil.WriteOneItemToRegistry(REG_PAGENUM_COLOR, ColorTranslator.ToHtml(s.FontColor));
+
+            // Every page changes, so the undo step snapshots all of them (this also flushes the
+            // shown page).
+            PushUndoEntry(new PageOrderUndoEntry(SnapshotAllPagesInOrder(), pageIndex));
+            int n = pageFiles.Length;
+            // Same total as the dialog's preview: pages before the start page are not counted.
+            int total = Math.Max(1, n - (s.StartAtPage - 1));
+            BeginLongOpCursor();
+            BeginStatusProgress(n);
+            try
+            {
+                for (int i = 0; i < n; i++)
+                {
+                    ReportStatusProgress(i + 1, n, string.Format(
+                        "Numbering page {0} of {1}.... / Đang đánh số trang {2} / {3}....", i + 1, n, i + 1, n));
+                    // DrawOnPage turns points into pixels with the DPI of the Graphics, so the page
+                    // is drawn at the render DPI.
+                    using (Bitmap bmp = LoadBitmapUnlocked(pageFiles[i]))
+                    {
+                        bmp.SetResolution(PdfPageRenderDpi, PdfPageRenderDpi);
+                        if (StampPageNumberOnBitmap(bmp, i, n, total, s))
+                        {
+                            SaveWorkingImage(bmp, pageFiles[i]);
+                            lbImages.RefreshThumbnail(i);
+                        }
+                    }
+                }
+            }
+            finally
+            {
+                FinishLongOpUi();
+            }
+            // The shown page is reloaded, or the next flush would write the unstamped bitmap back
+            // over its file.
+            navigating = true;
+            try { LoadImageFromPath(pageFiles[pageIndex]); }
+            finally { navigating = false; }
+            MarkDocumentDirty();
+            TrackPdfFeature("Page numbering");
+            SetStatusTip("Page numbers added. / Đã đánh số trang.");
+        }
+
+        /// <summary>
         /// Turns the open document into a page session. Every page is written as a PNG at
         /// PdfPageRenderDpi into a new GUID-named folder under the temp path, and from then on the
         /// document is treated as a PDF.
@@ -501,6 +591,23 @@ namespace drasaTro
             SetStatusTip("Page deleted. / Đã xóa trang.");
         }
 
+        /// <summary>Deletes the given pages (ascending) as one undo step; one page goes through DeleteCurrentPage.</summary>
+        private void DeletePages(int[] indicesAsc)
+        {
+            if (indicesAsc.Length == 1)
+            {
+                DeleteCurrentPage(indicesAsc[0]);
+                return;
+            }
+            try { FlushCurrentPageToWorkingFile(); } catch { }
+            string[] snaps = indicesAsc.Select(i => CreateUndoSnapshotFromFile(pageFiles[i])).ToArray();
+            PushUndoEntry(new RemovePagesUndoEntry(indicesAsc, snaps));
+            RemovePagesByIndices(indicesAsc);
+            InvalidateImageSourceMap();
+            MarkDocumentDirty();
+            SetStatusTip("Deleted " + indicesAsc.Length + " page(s). / Đã xóa " + indicesAsc.Length + " trang.");
+        }
+
         private void SplitAtPageIntoTwoPdfs(int focusIdx)
         {
             if (pageFiles == null || pageFiles.Length < 2)
@@ -812,6 +919,32 @@ namespace drasaTro
             catch { }
         }
 
+        // Each style button flips its flag, shows it as the button colour and stores it at once,
+        // like the font family and size. The canvas is redrawn only while a text entry is live.
+        private void btnMainBold_Click(object sender, EventArgs e)
+        {
+            _mainBold = !_mainBold;
+            btnMainBold.BackColor = _mainBold ? Color.LightSteelBlue : SystemColors.Control;
+            SaveFontSettingsToRegistry();
+            if (_mainTextActive) pbMain.Invalidate();
+        }
+
+        private void btnMainItalic_Click(object sender, EventArgs e)
+        {
+            _mainItalic = !_mainItalic;
+            btnMainItalic.BackColor = _mainItalic ? Color.LightSteelBlue : SystemColors.Control;
+            SaveFontSettingsToRegistry();
+            if (_mainTextActive) pbMain.Invalidate();
+        }
+
+        private void btnMainUnderline_Click(object sender, EventArgs e)
+        {
+            _mainUnderline = !_mainUnderline;
+            btnMainUnderline.BackColor = _mainUnderline ? Color.LightSteelBlue : SystemColors.Control;
+            SaveFontSettingsToRegistry();
+            if (_mainTextActive) pbMain.Invalidate();
+        }
+
         #endregion
 
 
@@ -875,6 +1008,141 @@ namespace drasaTro
                     Cursor.Current = Cursors.Default;
                 }
             }
+        }
+
+        private List<string> RenderPdfPagesToSession(string pdfPath, ref int nextNum)
+        {
+            // Renders every page of the PDF as a working PNG numbered from nextNum, in page order.
+            var added = new List<string>();
+            using (var doc = PdfiumViewer.PdfDocument.Load(pdfPath))
+            {
+                int count = doc.PageCount;
+                BeginStatusProgress(count);
+                try
+                {
+                    for (int i = 0; i < count; i++)
+                    {
+                        ReportStatusProgress(i + 1, count, string.Format(
+                            "Loading pages {0} of {1}.... / Đang tải trang {2} / {3}....", i + 1, count, i + 1, count));
+                        using (Image img = doc.Render(i, PdfPageRenderDpi, PdfPageRenderDpi, PdfiumViewer.PdfRenderFlags.CorrectFromDpi))
+                        {
+                            string dest = PdfWorkingPagePath(_pdfTempFolder, nextNum);
+                            SavePngWithDpi(img, dest, PdfPageRenderDpi);
+                            added.Add(dest);
+                            nextNum++;
+                        }
+                    }
+                }
+                finally
+                {
+                    EndStatusProgress();
+                }
+            }
+            return added;
+        }
+
+        /// <summary>
+        /// Puts new page files before the current page (or at the end), renumbers the working files
+        /// and shows the first new page.
+        /// </summary>
+        private void ApplyInsertedPages(List<string> newPagePaths, bool insertBeforeCurrent, bool recordUndo)
+        {
+            if (newPagePaths == null || newPagePaths.Count == 0)
+                return;
+            var list = new List<string>(pageFiles ?? new string[0]);
+            // Callers may set pageIndex to the page count to insert after the last page.
+            int insertAt = insertBeforeCurrent ? Math.Max(0, Math.Min(pageIndex, list.Count)) : list.Count;
+            list.InsertRange(insertAt, newPagePaths);
+            pageFiles = list.ToArray();
+            InvalidateImageSourceMap();
+            // An image session that gains pages becomes a PDF session, so Save writes every page
+            // to a PDF instead of writing the shown page over one of the original images.
+            _isPdf = true;
+            lbImages.IsPdf = true;
+            string active = pageFiles[insertAt];
+            RenamePageFilesInOrder(ref pageFiles, ref active);
+            // Index and path are set before SetFiles, so the selection change it raises finds the
+            // page already current and flushes nothing onto a renamed file.
+            pageIndex = Array.IndexOf(pageFiles, active);
+            imageFullPath = active;
+            lbImages.SetFiles(pageFiles, pageIndex);
+            navigating = true;
+            try { LoadImageFromPath(pageFiles[pageIndex]); }
+            finally { navigating = false; }
+            lbImages.EnsureIndexVisible(pageIndex);
+            if (recordUndo)
+                PushUndoEntry(new InsertPagesUndoEntry(insertAt, newPagePaths.Count));
+            MarkDocumentDirty();
+        }
+
+        private void InsertOrAppendFromImages(bool insertBeforeCurrent)
+        {
+            if (!EnsurePageSessionFolder())
+                return;
+
+            using (OpenFileDialog ofd = new OpenFileDialog())
+            {
+                ofd.Title = insertBeforeCurrent ? "Select image(s) to insert before current page" : "Select image(s) to append";
+                ofd.Filter = "Image Files|*.png;*.jpg;*.jpeg;*.bmp";
+                ofd.Multiselect = true;
+                string initialDir = GetLastOpenFolder();
+                if (!string.IsNullOrEmpty(initialDir))
+                    ofd.InitialDirectory = initialDir;
+                if (ofd.ShowDialog(this) != DialogResult.OK)
+                    return;
+                if (!EnsureRoomForMorePages(ofd.FileNames.Length))
+                    return;
+
+                TrackPdfFeature(insertBeforeCurrent ? "Insert (Images)" : "Append (Images)");
+                Cursor.Current = Cursors.WaitCursor;
+                try
+                {
+                    // Each image becomes a working PNG at the render DPI, numbered after the
+                    // existing pages, in the order the dialog returns them.
+                    int nextNum = (pageFiles?.Length ?? 0) + 1;
+                    var added = new List<string>();
+                    foreach (string f in ofd.FileNames)
+                    {
+                        string dest = PdfWorkingPagePath(_pdfTempFolder, nextNum++);
+                        using (Bitmap bmp = LoadBitmapUnlocked(f))
+                        {
+                            SavePngWithDpi(bmp, dest, PdfPageRenderDpi);
+                        }
+                        added.Add(dest);
+                    }
+                    ApplyInsertedPages(added, insertBeforeCurrent, true);
+                }
+                catch (Exception ex)
+                {
+                    MessageBox.Show("Failed to add images:\n" + ex.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                }
+                finally
+                {
+                    Cursor.Current = Cursors.Default;
+                }
+            }
+        }
+
+        private void InsertOrAppendBlankPage(bool insertBeforeCurrent)
+        {
+            if (!EnsurePageSessionFolder())
+                return;
+            if (!EnsureRoomForMorePages(1))
+                return;
+
+            // The blank white page takes the size of the current page.
+            string dest = PdfWorkingPagePath(_pdfTempFolder, (pageFiles?.Length ?? 0) + 1);
+            using (Bitmap bmp = new Bitmap(originalImage.Width, originalImage.Height))
+            {
+                using (Graphics g = Graphics.FromImage(bmp))
+                    g.Clear(Color.White);
+                SavePngWithDpi(bmp, dest, PdfPageRenderDpi);
+            }
+            TrackPdfFeature(insertBeforeCurrent ? "Insert (Blank)" : "Append (Blank)");
+            ApplyInsertedPages(new List<string> { dest }, insertBeforeCurrent, true);
+            SetStatusTip(insertBeforeCurrent
+                ? "Blank page inserted. / Đã chèn trang trắng."
+                : "Blank page appended. / Đã nối trang trắng.");
         }
     }
 }

@@ -119,6 +119,232 @@ namespace drasaTro
             }
         }
 
+        private void ApplyMainZoomFit()
+        {
+            _mainZoomActual = false;
+            ReleaseScrollHold();
+            _inMainZoomLayout = true;
+            try
+            {
+                mainImageScrollPanel.SuspendLayout();
+                try
+                {
+                    mainImageScrollPanel.AutoScrollMinSize = Size.Empty;
+                    mainImageScrollPanel.AutoScrollPosition = Point.Empty;
+                    pbMain.Location = Point.Empty;
+                    pbMain.Size = mainImageScrollPanel.ClientSize;
+                }
+                finally
+                {
+                    mainImageScrollPanel.ResumeLayout(true);
+                }
+                // Once the box fits, scrollbars left from a larger view go away and the client
+                // area grows, so the size is read again. SizeMode Zoom then scales the page into
+                // the box.
+                pbMain.Size = mainImageScrollPanel.ClientSize;
+            }
+            finally
+            {
+                _inMainZoomLayout = false;
+            }
+            // selRect is in display pixels, so it no longer matches the page after a zoom change.
+            ClearSelection();
+            RefreshMainToolHighlights();
+        }
+
+        private void ApplyMainZoomActual(Point? scrollToImagePx = null)
+        {
+            if (originalImage == null)
+            {
+                return;
+            }
+            // View > Actual size and Ctrl+1 also come here at 100%. Without a target point the
+            // view is left as it is instead of jumping back to the centre.
+            if (_mainZoomActual && scrollToImagePx == null)
+            {
+                return;
+            }
+            _mainZoomActual = true;
+            ReleaseScrollHold();
+            // LayoutPbMainAtActualZoom only places the box, so it is given the image's size here.
+            // At that size display and image pixels coincide for every mapping helper.
+            pbMain.Size = originalImage.Size;
+            LayoutPbMainAtActualZoom(scrollToImagePx);
+            ClearSelection();
+            RefreshMainToolHighlights();
+        }
+
+        private void ApplyMainZoomToWidth()
+        {
+            // Zoom to width is a scaled view like fit, so it starts from the fitted layout with
+            // its scrollbars gone. No mode is kept for it, so a later resize returns to fit.
+            ApplyMainZoomFit();
+            _inMainZoomLayout = true;
+            try
+            {
+                // A page that is taller than the panel at full width brings a vertical scrollbar,
+                // so the bar's width is left out. Example: client 800x600, image 1240x1754 and a
+                // 17 px bar give width 783 and height 783*1754/1240 = 1108.
+                Size client = mainImageScrollPanel.ClientSize;
+                int w = client.Width;
+                if ((long)w * originalImage.Height > (long)client.Height * originalImage.Width)
+                {
+                    w = Math.Max(1, w - SystemInformation.VerticalScrollBarWidth);
+                }
+                int h = Math.Max(1, (int)Math.Round((double)w * originalImage.Height / originalImage.Width));
+                pbMain.Size = new Size(w, h);
+            }
+            finally
+            {
+                _inMainZoomLayout = false;
+            }
+            pbMain.Invalidate();
+        }
+
+        private void ApplyMainZoomFitFromToolbar()
+        {
+            // The edit tools work only at 100%, so the active one is ended before the page is
+            // fitted. Pending text and a placed image are kept, as a click outside them does.
+            if (_mainTextActive || _mainTextCreating)
+            {
+                CommitMainTextEntry();
+            }
+            if (_mainEditTool == MainForm.MainEditTool.InsertImage)
+            {
+                CommitMainInsertImage();
+            }
+            if (_mainEditTool == MainForm.MainEditTool.Brush)
+            {
+                ExitBrushTool(false);
+            }
+            _mainErasing = false;
+            _mainEditTool = MainForm.MainEditTool.None;
+            ApplyMainZoomFit();
+        }
+
+        private void btnMainZoomToggle_Click(object sender, EventArgs e)
+        {
+            // The button's text names the mode a click switches to.
+            if (_mainZoomActual)
+            {
+                ApplyMainZoomFitFromToolbar();
+            }
+            else
+            {
+                ApplyMainZoomActual(null);
+            }
+        }
+
+        /// <summary>
+        /// AutoScrollPosition reads back negative offsets but is set with positive ones, so the
+        /// offset is returned negated, ready to be set again.
+        /// </summary>
+        private Point CaptureMainScroll()
+        {
+            return new Point(-mainImageScrollPanel.AutoScrollPosition.X, -mainImageScrollPanel.AutoScrollPosition.Y);
+        }
+
+        private void RestoreMainScroll(Point scroll)
+        {
+            // The flag tells AdoptUserMainScroll that this scroll is ours, not the user's.
+            _restoringMainScroll = true;
+            try
+            {
+                mainImageScrollPanel.AutoScrollPosition = new Point(Math.Max(0, scroll.X), Math.Max(0, scroll.Y));
+            }
+            finally
+            {
+                _restoringMainScroll = false;
+            }
+        }
+
+        private void RestoreMainScrollDeferred(Point scroll)
+        {
+            // Posted so it runs after the refreshes of the current message, which can move the
+            // scroll. BeginInvoke needs a window handle, so without one it is restored at once.
+            if (IsHandleCreated)
+            {
+                BeginInvoke((Action)(() =>
+                {
+                    if (!IsDisposed)
+                    {
+                        RestoreMainScroll(scroll);
+                    }
+                }));
+            }
+            else
+            {
+                RestoreMainScroll(scroll);
+            }
+        }
+
+        private void AdoptUserMainScroll()
+        {
+            // While a hold is armed, a scroll by the user becomes the held position, so the guard
+            // timer does not pull the view back.
+            if (_holdMainScroll && !_restoringMainScroll)
+            {
+                _heldMainScroll = CaptureMainScroll();
+            }
+        }
+
+        private void ArmScrollHold(Point scroll)
+        {
+            _heldMainScroll = scroll;
+            _holdMainScroll = true;
+            // 30 ticks of 50 ms hold the position for about 1.5 s after an insert.
+            _scrollGuardTicks = 30;
+            if (_scrollGuardTimer == null)
+            {
+                _scrollGuardTimer = new Timer { Interval = 50 };
+                // Each tick puts back the held position if something else moved the scroll, and
+                // the last tick releases the hold.
+                _scrollGuardTimer.Tick += (s, ev) =>
+                {
+                    if (!_holdMainScroll || --_scrollGuardTicks <= 0)
+                    {
+                        ReleaseScrollHold();
+                    }
+                    else if (!_inMainZoomLayout && CaptureMainScroll() != _heldMainScroll)
+                    {
+                        RestoreMainScroll(_heldMainScroll);
+                    }
+                };
+            }
+            _scrollGuardTimer.Stop();
+            _scrollGuardTimer.Start();
+        }
+
+        private void ReleaseScrollHold()
+        {
+            _holdMainScroll = false;
+            _scrollGuardTicks = 0;
+            _scrollGuardTimer?.Stop();
+        }
+
+        private void SuppressPageZoomToggle(int milliseconds)
+        {
+            // Environment.TickCount wraps, so the deadline may be negative. At least 1 ms is added
+            // because 0 means no suppression.
+            _suppressZoomToggleTick = Environment.TickCount + Math.Max(1, milliseconds);
+        }
+
+        private bool ShouldSuppressPageZoomToggle()
+        {
+            if (_suppressZoomToggleTick == 0)
+            {
+                return false;
+            }
+            // Subtracting and comparing with zero still works when TickCount wraps. The first
+            // check after the deadline switches the suppression off.
+            if (Environment.TickCount - _suppressZoomToggleTick >= 0)
+            {
+                _suppressZoomToggleTick = 0;
+                return false;
+            }
+            return true;
+        }
+
         protected override void OnResize(EventArgs e)
         {
             base.OnResize(e);
@@ -141,6 +367,29 @@ namespace drasaTro
                 // At actual size, a resize keeps the current scroll position instead of
                 // recentring.
                 LayoutPbMainAtActualZoom(null, preserveExistingScroll: true);
+            }
+        }
+
+        private void MainImageScrollPanel_Resize(object sender, EventArgs e)
+        {
+            // The same layout as OnResize, for when the panel changes size on its own, for example
+            // when a docked neighbour is shown or hidden.
+            if (_inMainZoomLayout)
+            {
+                return;
+            }
+            if (!_mainZoomActual)
+            {
+                pbMain.Size = mainImageScrollPanel.ClientSize;
+                pbMain.Location = Point.Empty;
+            }
+            else if (originalImage != null)
+            {
+                LayoutPbMainAtActualZoom(null, preserveExistingScroll: true);
+            }
+            if (_holdMainScroll)
+            {
+                RestoreMainScroll(_heldMainScroll);
             }
         }
 
@@ -230,6 +479,189 @@ namespace drasaTro
             {
                 UpdatePbMainZoomCursor();
             }
+        }
+
+        private void btnMainEraseTool_Click(object sender, EventArgs e)
+        {
+            ToggleMainEditTool(MainForm.MainEditTool.Erase);
+        }
+
+        private void btnMainBrushTool_Click(object sender, EventArgs e)
+        {
+            ToggleMainEditTool(MainForm.MainEditTool.Brush);
+        }
+
+        private void btnMainTextTool_Click(object sender, EventArgs e)
+        {
+            ToggleMainEditTool(MainForm.MainEditTool.Text);
+        }
+
+        private void btnMainEyedropBg_Click(object sender, EventArgs e)
+        {
+            ToggleMainEditTool(MainForm.MainEditTool.EyedropBg);
+        }
+
+        private void btnMainEyedropBrush_Click(object sender, EventArgs e)
+        {
+            ToggleMainEditTool(MainForm.MainEditTool.EyedropBrush);
+        }
+
+        private void btnMainEyedropFont_Click(object sender, EventArgs e)
+        {
+            ToggleMainEditTool(MainForm.MainEditTool.EyedropFont);
+        }
+
+        /// <summary>
+        /// A second click on the active tool turns it off. Any other click leaves the current tool
+        /// and arms this one; the mouse handlers then do the tool's work.
+        /// </summary>
+        private void ToggleMainEditTool(MainForm.MainEditTool tool)
+        {
+            bool turnOff = _mainEditTool == tool;
+            LeaveCurrentEditTool();
+            _mainEditTool = (turnOff ? MainForm.MainEditTool.None : tool);
+            // The hover flag set on entering the button or menu item is cleared, so the new tool's
+            // hint, such as the eyedropper's, shows at once.
+            _statusShowingMenuTip = false;
+            RefreshMainToolHighlights();
+            RefreshStatusSuggestion();
+        }
+
+        private void LeaveCurrentEditTool()
+        {
+            if (_mainEditTool == MainForm.MainEditTool.Brush)
+            {
+                ExitBrushTool(false);
+            }
+            // As with a click outside the box, the text being typed is accepted.
+            if (_mainTextActive)
+            {
+                CommitMainTextEntry();
+            }
+            if (_mainEditTool == MainForm.MainEditTool.InsertImage)
+            {
+                // As with a click outside it, a placed image is committed. An image not placed
+                // yet, or lying wholly off the page, is not committed and is dropped here.
+                CommitMainInsertImage();
+                _mainInsertImagePlaced = false;
+                ClearInsertImageBitmaps();
+                _mainInsertImageSourcePath = null;
+                _mainInsertFolderSlot = 0;
+            }
+        }
+
+        private void panelMainBgColor_Click(object sender, EventArgs e)
+        {
+            using (ColorDialog colorDialog = new ColorDialog())
+            {
+                colorDialog.Color = _mainBgColor;
+                colorDialog.FullOpen = true;
+                if (colorDialog.ShowDialog(this) == DialogResult.OK)
+                {
+                    _mainBgColor = colorDialog.Color;
+                    panelMainBgColor.BackColor = _mainBgColor;
+                }
+            }
+        }
+
+        private void panelMainBrushColor_Click(object sender, EventArgs e)
+        {
+            using (ColorDialog colorDialog = new ColorDialog())
+            {
+                colorDialog.Color = _mainBrushColor;
+                colorDialog.FullOpen = true;
+                if (colorDialog.ShowDialog(this) == DialogResult.OK)
+                {
+                    _mainBrushColor = colorDialog.Color;
+                    panelMainBrushColor.BackColor = _mainBrushColor;
+                }
+            }
+        }
+
+        private void panelMainFontColor_Click(object sender, EventArgs e)
+        {
+            using (ColorDialog colorDialog = new ColorDialog())
+            {
+                colorDialog.Color = _mainFontColor;
+                colorDialog.FullOpen = true;
+                if (colorDialog.ShowDialog(this) == DialogResult.OK)
+                {
+                    _mainFontColor = colorDialog.Color;
+                    panelMainFontColor.BackColor = _mainFontColor;
+                    // A live text entry is drawn in the font colour, so it is repainted.
+                    if (_mainTextActive)
+                    {
+                        pbMain.Invalidate();
+                    }
+                }
+            }
+        }
+
+        private void btnMainPickBgColor_Click(object sender, EventArgs e)
+        {
+            panelMainBgColor_Click(sender, e);
+        }
+
+        private void btnMainPickFontColor_Click(object sender, EventArgs e)
+        {
+            panelMainFontColor_Click(sender, e);
+        }
+
+        /// <summary>
+        /// The magnifier shows what a click on the page does: "+" goes to 100% and "-" back to the
+        /// fitted view. Both cursors are static and shared, so each is built once and never
+        /// disposed. If building one fails, the hand cursor is kept in its place, so the build is
+        /// not tried again on every mouse move.
+        /// </summary>
+        private void UpdatePbMainZoomCursor()
+        {
+            if (originalImage == null)
+            {
+                pbMain.Cursor = Cursors.Default;
+                return;
+            }
+            Cursor cursor = (_mainZoomActual ? _zoomOutCursor : _zoomInCursor);
+            if (cursor == null)
+            {
+                try
+                {
+                    using (Bitmap bitmap = new Bitmap(32, 32, PixelFormat.Format32bppArgb))
+                    {
+                        using (Graphics graphics = Graphics.FromImage(bitmap))
+                        {
+                            graphics.Clear(Color.Transparent);
+                            using (Pen pen = new Pen(Color.Black, 2f))
+                            {
+                                // The lens is centred on 12,12, the hotspot, with the handle
+                                // running to the lower right.
+                                graphics.FillEllipse(Brushes.White, 4, 4, 16, 16);
+                                graphics.DrawEllipse(pen, 4, 4, 16, 16);
+                                graphics.DrawLine(pen, 8, 12, 16, 12);
+                                if (!_mainZoomActual)
+                                {
+                                    graphics.DrawLine(pen, 12, 8, 12, 16);
+                                }
+                                pen.Width = 4f;
+                                graphics.DrawLine(pen, 19, 19, 28, 28);
+                            }
+                        }
+                        cursor = CursorFromBitmap(bitmap, 12, 12);
+                    }
+                }
+                catch
+                {
+                    cursor = Cursors.Hand;
+                }
+                if (_mainZoomActual)
+                {
+                    _zoomOutCursor = cursor;
+                }
+                else
+                {
+                    _zoomInCursor = cursor;
+                }
+            }
+            pbMain.Cursor = cursor;
         }
 
         /// <summary>
@@ -441,6 +873,11 @@ namespace drasaTro
             pbMain.Invalidate();
         }
 
+        private string GetBrushModeStatusTip()
+        {
+            return "Color brush: drag to paint a thick freeform line in the brush/redact color. Ctrl+Z undoes a stroke. Esc: exits brush mode. / Bút tô màu: kéo để vẽ tự do các nét khá lớn bằng màu cọ/che. Ctrl+Z hoàn tác một nét. Esc: thoát chế độ bút tô màu.";
+        }
+
         private void CancelBrushStrokeState(bool restoreImage)
         {
             if (restoreImage && _mainBrushing && _mainBrushUndoSnapshot != null && originalImage != null)
@@ -602,6 +1039,82 @@ namespace drasaTro
             catch
             {
                 return null;
+            }
+        }
+
+        /// <summary>
+        /// Writes the bitmap as a one-image .cur file in memory and loads the cursor from it, so no
+        /// user32 call is needed (Mono has none). The cursor keeps its own copy of the pixels, and
+        /// the caller still owns and disposes the bitmap.
+        /// </summary>
+        private static Cursor CursorFromBitmap(Bitmap bitmap, int hotspotX, int hotspotY)
+        {
+            int width = bitmap.Width;
+            int height = bitmap.Height;
+            // Mask rows hold one bit per pixel and are padded to whole 4-byte words.
+            int maskStride = (width + 31) / 32 * 4;
+            int pixelBytes = width * height * 4 + maskStride * height;
+            using (System.IO.MemoryStream stream = new System.IO.MemoryStream())
+            {
+                using (System.IO.BinaryWriter writer = new System.IO.BinaryWriter(stream))
+                {
+                    // Header: reserved, type 2 (cursor), one image.
+                    writer.Write((short)0);
+                    writer.Write((short)2);
+                    writer.Write((short)1);
+                    // Directory entry: size, no palette, reserved, hotspot, data length and offset
+                    // (6 + 16 bytes of headers before it).
+                    writer.Write((byte)width);
+                    writer.Write((byte)height);
+                    writer.Write((byte)0);
+                    writer.Write((byte)0);
+                    writer.Write((short)hotspotX);
+                    writer.Write((short)hotspotY);
+                    writer.Write(40 + pixelBytes);
+                    writer.Write(22);
+                    // BITMAPINFOHEADER. The height counts the colour rows and the mask rows
+                    // together, so it is twice the image height.
+                    writer.Write(40);
+                    writer.Write(width);
+                    writer.Write(height * 2);
+                    writer.Write((short)1);
+                    writer.Write((short)32);
+                    writer.Write(0);
+                    writer.Write(pixelBytes);
+                    writer.Write(0);
+                    writer.Write(0);
+                    writer.Write(0);
+                    writer.Write(0);
+                    // Colour rows as BGRA, bottom row first.
+                    for (int y = height - 1; y >= 0; y--)
+                    {
+                        for (int x = 0; x < width; x++)
+                        {
+                            Color pixel = bitmap.GetPixel(x, y);
+                            writer.Write(pixel.B);
+                            writer.Write(pixel.G);
+                            writer.Write(pixel.R);
+                            writer.Write(pixel.A);
+                        }
+                    }
+                    // Mask rows, bottom row first. A set bit lets the screen show through, so it
+                    // marks the mostly transparent pixels.
+                    for (int y = height - 1; y >= 0; y--)
+                    {
+                        byte[] row = new byte[maskStride];
+                        for (int x = 0; x < width; x++)
+                        {
+                            if (bitmap.GetPixel(x, y).A < 128)
+                            {
+                                row[x / 8] |= (byte)(0x80 >> (x % 8));
+                            }
+                        }
+                        writer.Write(row);
+                    }
+                    writer.Flush();
+                    stream.Position = 0;
+                    return new Cursor(stream);
+                }
             }
         }
 
@@ -1017,9 +1530,9 @@ namespace drasaTro
             // Escape (0x1B) cancels the entry instead of inserting text.
             if (keyChar != '\u001b')
             {
-                // Enter, Backspace and '.' are marked handled without inserting anything. Other
-                // control characters below space are left unhandled.
-                if (keyChar == '\r' || keyChar == '\b' || keyChar == '.')
+                // Enter and Backspace are marked handled without inserting anything. Other control
+                // characters below space are left unhandled.
+                if (keyChar == '\r' || keyChar == '\b')
                 {
                     e.Handled = true;
                 }

@@ -570,6 +570,116 @@ namespace drasaTro
             }
         }
 
+        private void btnMainInsertImage_Click(object sender, EventArgs e)
+        {
+            // A quick-folder item of the right-click menu carries its slot 1..3 in Tag. The plain
+            // click, the Browse item and the Tools menu give slot 0.
+            int slot = (sender as ToolStripItem)?.Tag is int n ? n : 0;
+            string path;
+            using (OpenFileDialog dlg = new OpenFileDialog())
+            {
+                dlg.Title = "Select an image to insert";
+                dlg.Filter = "Image Files|*.png;*.jpg;*.jpeg;*.bmp;*.gif";
+                // The dialog starts in the chosen quick folder, else in the folder of the last
+                // inserted image, else in Documents.
+                string folder = slot > 0 ? vxFormUtil.ReadOneItemFromRegistry(REG_INSERT_FOLDER_PREFIX + slot.ToString(), null) : null;
+                if (!Directory.Exists(folder))
+                {
+                    folder = GetMostRecentInsertedImageFolder();
+                }
+                if (string.IsNullOrEmpty(folder))
+                {
+                    folder = GetUserDocumentsFolder();
+                }
+                dlg.InitialDirectory = folder;
+                // Cancel leaves the current tool and any pending image as they were.
+                if (dlg.ShowDialog(this) != DialogResult.OK)
+                {
+                    return;
+                }
+                path = dlg.FileName;
+            }
+
+            Bitmap bmp;
+            try
+            {
+                bmp = LoadBitmapUnlocked(path);
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show("Failed to load image:\n" + ex.Message, Text, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                return;
+            }
+            // A pending image is committed before the new one takes its place.
+            LeaveCurrentEditTool();
+            using (bmp)
+            {
+                AssignInsertImageBitmaps(bmp, path);
+            }
+            _mainInsertFolderSlot = slot;
+            // Only the size is set here. The first click on the page places the image there.
+            Size size = ResolveInsertStartSize(path, _mainInsertImageBitmap.Width, _mainInsertImageBitmap.Height);
+            _mainInsertImageRect = new Rectangle(Point.Empty, size);
+            _mainInsertImagePlaced = false;
+            ClearSelection();
+            _mainEditTool = MainEditTool.InsertImage;
+            RefreshMainToolHighlights();
+            UpdateTssRectSizeDisplay();
+            SetStatusTip("Click on the page to place the image, then move/resize it. Ctrl+Enter commits. Esc cancels. / Bấm vào trang để đặt ảnh, rồi kéo/đổi kích thước. Ctrl+Enter xác nhận. Esc hủy.");
+        }
+
+        private void BtnMainInsertImage_MouseDown(object sender, MouseEventArgs e)
+        {
+            // A left click is handled by Click.
+            if (e.Button != MouseButtons.Right)
+            {
+                return;
+            }
+
+            ContextMenuStrip menu = new ContextMenuStrip();
+            ToolStripMenuItem miBrowse = new ToolStripMenuItem("Browse...");
+            miBrowse.Click += btnMainInsertImage_Click;
+            menu.Items.Add(miBrowse);
+            for (int slot = 1; slot <= INSERT_QUICK_FOLDER_MAX; slot++)
+            {
+                // An empty slot can be chosen too. The folder of the image committed from it is
+                // then stored in that slot.
+                string folder = vxFormUtil.ReadOneItemFromRegistry(REG_INSERT_FOLDER_PREFIX + slot.ToString(), null);
+                ToolStripMenuItem miFolder = new ToolStripMenuItem(
+                    string.Format("Image {0} folder: {1}", slot, string.IsNullOrEmpty(folder) ? "(not set)" : folder));
+                miFolder.Tag = slot;
+                miFolder.Click += btnMainInsertImage_Click;
+                menu.Items.Add(miFolder);
+            }
+            AttachContextMenuStatusTips(menu, true);
+            menu.Show(btnMainInsertImage, e.Location);
+        }
+
+        private void ClearInsertImageBitmaps()
+        {
+            _mainInsertImageBitmap?.Dispose();
+            _mainInsertImageBitmap = null;
+            _mainInsertImageOriginal?.Dispose();
+            _mainInsertImageOriginal = null;
+        }
+
+        /// <summary>
+        /// Keeps two copies of its own, so the caller may dispose source: the untouched original
+        /// and the bitmap that is drawn and committed. sourcePath is null for a pasted image.
+        /// </summary>
+        private void AssignInsertImageBitmaps(Bitmap source, string sourcePath)
+        {
+            ClearInsertImageBitmaps();
+            _mainInsertImageOriginal = new Bitmap(source);
+            _mainInsertImageBitmap = new Bitmap(source);
+            _mainInsertImageSourcePath = sourcePath;
+        }
+
+        private bool HasPlacedInsertImage()
+        {
+            return _mainEditTool == MainEditTool.InsertImage && _mainInsertImagePlaced && _mainInsertImageBitmap != null;
+        }
+
         /// <summary>
         /// Fits the image into pbMain with its aspect kept and centred. Example: a 1000x500 image
         /// in a 600x600 box draws 600x300 at offset Y 150. In actual-size mode it is 1:1 from the
@@ -719,6 +829,23 @@ namespace drasaTro
                 e.Graphics.DrawLine(p, cx - 6, cy, cx + 6, cy);
                 e.Graphics.DrawLine(p, cx, cy - 6, cx, cy + 6);
             }
+        }
+
+        /// <summary>
+        /// Drops the selection rectangle and any move or resize of it in progress. Unlike
+        /// CancelCropSelection it leaves the cursor alone, because callers set it themselves.
+        /// </summary>
+        private void ClearSelection()
+        {
+            selRect = Rectangle.Empty;
+            selDragging = false;
+            _rectDragConfirmed = false;
+            _rectMoveActive = false;
+            _resizeHandleIndex = -1;
+            SetCropOverlayVisible(false);
+            UpdateTssRectSizeDisplay();
+            RefreshStatusSuggestion();
+            pbMain.Invalidate();
         }
 
         private void CancelCropSelection()

@@ -22,10 +22,10 @@ namespace drasaTro
             try
             {
                 Clipboard.SetImage(crop);
-                SetStatusTip("Selection copied to clipboard. On a page at 100% zoom, right-click → Paste image from clipboard. / Đã sao chép khung chọn. Ở trang zoom 100%, chuột phải → Dán ảnh từ clipboard.");
                 // Copy clears the selection itself. Cut relies on FillSelRectWithBackground to
-                // clear it.
+                // clear it. The tip is set afterwards, because clearing refreshes the status line.
                 ClearSelection();
+                SetStatusTip("Selection copied to clipboard. On a page at 100% zoom, right-click → Paste image from clipboard. / Đã sao chép khung chọn. Ở trang zoom 100%, chuột phải → Dán ảnh từ clipboard.");
             }
             catch (Exception ex)
             {
@@ -156,6 +156,23 @@ namespace drasaTro
             Point pasteAt = displayPt;
             miPaste.Click += (_, __) => BeginPasteImageFromClipboard(pasteAt);
             items.Add(miPaste);
+        }
+
+        /// <summary>
+        /// Where Ctrl+V pastes, in pbMain client coordinates: the mouse pointer when it is over the
+        /// visible part of the page, otherwise near the top-left of that visible part.
+        /// </summary>
+        private Point GetDefaultPasteDisplayPoint()
+        {
+            Rectangle visible = Rectangle.Intersect(pbMain.ClientRectangle,
+                pbMain.RectangleToClient(mainImageScrollPanel.RectangleToScreen(mainImageScrollPanel.ClientRectangle)));
+            Point mouse = pbMain.PointToClient(Cursor.Position);
+            if (visible.Contains(mouse))
+            {
+                return mouse;
+            }
+
+            return new Point(visible.X + 10, visible.Y + 10);
         }
 
         private void BeginPasteImageFromClipboard(Point displayPt)
@@ -625,6 +642,39 @@ namespace drasaTro
                 };
                 items.Add(miSaveTlInsert);
             }
+        }
+
+        private void BeginMakeTransparentOnSelectedImage()
+        {
+            // Make transparent is a (*) feature, so the registration gate comes first.
+            if (!FeatureGate.TryUseRegisteredFeature(this, "Make transparent"))
+            {
+                return;
+            }
+
+            if (!HasPlacedInsertImage())
+            {
+                SetStatusTip("Insert or paste an image first, then make it transparent. / Hãy chèn hoặc dán một ảnh trước, rồi làm trong suốt.");
+                return;
+            }
+
+            // The dialog always starts from the untouched original, so running it again redoes the
+            // transparency instead of stacking on the previous result.
+            using (MakeTransparentForm dlg = new MakeTransparentForm(_mainInsertImageOriginal))
+            {
+                if (dlg.ShowDialog(this) != DialogResult.OK || dlg.ResultBitmap == null)
+                {
+                    return;
+                }
+
+                // ResultBitmap is a new copy owned here. Size and position stay as they were, and
+                // ResultZoomRatio, the dialog's preview zoom, is not applied.
+                _mainInsertImageBitmap.Dispose();
+                _mainInsertImageBitmap = dlg.ResultBitmap;
+            }
+
+            pbMain.Invalidate();
+            SetStatusTip("Image made transparent: move/resize as needed. Ctrl+Enter commits. Esc cancels. / Đã làm trong suốt ảnh: kéo/đổi kích thước nếu cần. Ctrl+Enter xác nhận. Esc hủy.");
         }
 
         private void AppendSavedWhSetMenuItems(ToolStripItemCollection items, bool applyToInsertImage)

@@ -113,6 +113,7 @@ namespace drasaTro
         private bool _docViewBuilding;
         private Image[] _docViewCache;           // lazy full-res page images
         private Size[] _docViewNatSize;           // natural pixel size per page
+        private string[] _docViewPageList;        // pageFiles array the sizes and cache were read from
         private Rectangle[] _docViewPageRects;     // current canvas rect per page (screen-space)
         private int _docViewColW;              // width of the page-column in canvas pixels
         private int _docViewScrollY;           // current scroll offset (pixels)
@@ -228,9 +229,9 @@ namespace drasaTro
         // ── Page Numbering settings (registry keys + defaults) ────────────────
         private const string REG_PAGENUM_LOC = "pageNumLocation";   // 0=BR 1=BC 2=BL 3=TR 4=TC 5=TL
         private const string REG_PAGENUM_TOTAL = "pageNumShowTotal";  // "1"/"0"
-        private const string REG_PAGENUM_SKIP  = "pageNumSkip";       // "1"/"0"
-        private const string REG_PAGENUM_START = "pageNumStart";      // "1".."99"
-        private const string REG_PAGENUM_PREFIX = "pageNumPrefix";     // "", "-", "/", "|"
+        private const string REG_PAGENUM_SKIP  = "pageNumSkip";       // "0".."9" pages left unnumbered
+        private const string REG_PAGENUM_START = "pageNumStart";      // "1".."9"
+        private const string REG_PAGENUM_PREFIX = "pageNumPrefix";     // "None", "Page", "Trang"
         private const string REG_PAGENUM_FONT = "pageNumFontSize";   // number / "auto"
         private const string REG_PAGENUM_OX = "pageNumOffsetX";     // px from edge (h-centre ignores)
         private const string REG_PAGENUM_OY = "pageNumOffsetY";     // px from edge (v-centre ignores)

@@ -366,7 +366,8 @@ namespace drasaTro
 
             public override void Undo(MainForm form)
             {
-                for (int i = this._indicesAsc.Length - 1; i >= 0; i--)
+                // Ascending, so each page goes back at its old index once the lower ones are back.
+                for (int i = 0; i < this._indicesAsc.Length; i++)
                 {
                     // _snapshots[i] belongs to _indicesAsc[i]. An index without a matching
                     // snapshot is skipped.
