@@ -538,6 +538,13 @@ namespace drasaTro
             return base.ProcessDialogKey(keyData);
         }
 
+        protected override bool ProcessDialogChar(char charCode)
+        {
+            // Under Mono the menu strip takes a plain letter as its mnemonic, without Alt, so while
+            // text is typed on the page the letter is left for MainForm_KeyPress.
+            return !_mainTextActive && base.ProcessDialogChar(charCode);
+        }
+
         // ─────────────────────────────────────────────────────
         // MainForm_FormClosing
         // ─────────────────────────────────────────────────────

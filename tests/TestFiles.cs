@@ -1,4 +1,5 @@
 using System;
+using System.Drawing;
 using System.IO;
 using PdfSharp.Drawing;
 
@@ -14,7 +15,10 @@ namespace drasaTro.Tests
             return dir;
         }
 
-        /// <summary>A PDF of <paramref name="pages"/> 200x300 pt pages, page i filled with a grey of its own.</summary>
+        /// <summary>
+        /// A PDF of <paramref name="pages"/> 200x300 pt pages (417x625 px at 150 dpi). Page i has a
+        /// 100 pt square at (20,20) pt in grey 40*i, so every page can be told from the others.
+        /// </summary>
         public static string MakePdf(int pages)
         {
             string path = Path.Combine(NewFolder(), "in.pdf");
@@ -29,6 +33,28 @@ namespace drasaTro.Tests
                         g.DrawRectangle(new XSolidBrush(XColor.FromArgb(255, 40 * i, 40 * i, 40 * i)), 20, 20, 100, 100);
                 }
                 doc.Save(path);
+            }
+            return path;
+        }
+
+        /// <summary>The grey of the square drawn on a page of <see cref="MakePdf"/>.</summary>
+        public static int SquareGrey(string pageFile)
+        {
+            using (var bmp = new Bitmap(pageFile))
+                return bmp.GetPixel(100, 100).R;
+        }
+
+        public static int SquareGrey(Bitmap page) => page.GetPixel(100, 100).R;
+
+        /// <summary>A PNG of one colour.</summary>
+        public static string MakePng(int width, int height, Color color)
+        {
+            string path = Path.Combine(NewFolder(), "img.png");
+            using (var bmp = new Bitmap(width, height))
+            {
+                using (var g = Graphics.FromImage(bmp))
+                    g.Clear(color);
+                bmp.Save(path, System.Drawing.Imaging.ImageFormat.Png);
             }
             return path;
         }

@@ -1,0 +1,123 @@
+using System;
+using System.Drawing;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.ExceptionServices;
+using System.Windows.Forms;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace drasaTro.Tests
+{
+    /// <summary>
+    /// The program's main window, shown under the test display, driven through its own private
+    /// members the way its menus and mouse handlers call them.
+    /// </summary>
+    internal sealed class Editor : IDisposable
+    {
+        public readonly MainForm Form = new MainForm();
+
+        public Editor()
+        {
+            Form.Size = new Size(1200, 900);
+            Form.Show();
+            Pump();
+        }
+
+        /// <summary>Opens a PDF of <paramref name="pages"/> pages the way File ▸ Open does.</summary>
+        public static Editor WithPdf(int pages)
+        {
+            var ed = new Editor();
+            ed.Call("LoadFileFromPath", TestFiles.MakePdf(pages), false);
+            Pump();
+            return ed;
+        }
+
+        public static void Pump()
+        {
+            for (int i = 0; i < 10; i++)
+                Application.DoEvents();
+        }
+
+        public object Call(string name, params object[] args)
+        {
+            MethodInfo m = typeof(MainForm)
+                .GetMethods(BindingFlags.Instance | BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public)
+                .Single(x => x.Name == name && x.GetParameters().Length == args.Length
+                    && x.GetParameters().Zip(args, (p, a) => a == null || p.ParameterType.IsInstanceOfType(a)
+                        || (p.ParameterType.IsByRef && p.ParameterType.GetElementType().IsInstanceOfType(a))).All(ok => ok));
+            try
+            {
+                return m.Invoke(m.IsStatic ? null : Form, args);
+            }
+            catch (TargetInvocationException e)
+            {
+                ExceptionDispatchInfo.Capture(e.InnerException).Throw();
+                throw;
+            }
+        }
+
+        public T Get<T>(string field) => (T)Field(field).GetValue(Form);
+
+        public void Set(string field, object value) => Field(field).SetValue(Form, value);
+
+        public T Control<T>(string field) where T : class => Get<T>(field);
+
+        public string[] Pages => Get<string[]>("pageFiles");
+
+        public int PageIndex => Get<int>("pageIndex");
+
+        public Bitmap Page => Get<Bitmap>("originalImage");
+
+        /// <summary>A mouse event at an image point; at 100% zoom display and image pixels coincide.</summary>
+        public void Mouse(string handler, Point p, MouseButtons button = MouseButtons.Left)
+        {
+            Call(handler, Control<PictureBox>("pbMain"), new MouseEventArgs(button, 1, p.X, p.Y, 0));
+        }
+
+        public void Drag(Point from, Point to)
+        {
+            Mouse("PictureBox1_SelectMouseDown", from);
+            Mouse("PictureBox1_SelectMouseMove", new Point((from.X + to.X) / 2, (from.Y + to.Y) / 2));
+            Mouse("PictureBox1_SelectMouseMove", to);
+            Mouse("PictureBox1_SelectMouseUp", to);
+            Pump();
+        }
+
+        /// <summary>A value of one of MainForm's private nested enums.</summary>
+        public static object Nested(string enumType, string value) =>
+            System.Enum.Parse(typeof(MainForm).GetNestedType(enumType, BindingFlags.NonPublic), value);
+
+        /// <summary>
+        /// Answers the next modal window of type <typeparamref name="T"/> (other than the main one)
+        /// from inside its modal loop, as a user would.
+        /// </summary>
+        public static void Answer<T>(Action<T> answer) where T : Form
+        {
+            var timer = new Timer { Interval = 100 };
+            timer.Tick += (s, e) =>
+            {
+                T dialog = Application.OpenForms.OfType<T>().FirstOrDefault(f => !(f is MainForm) && f.Visible);
+                if (dialog == null)
+                    return;
+                timer.Stop();
+                timer.Dispose();
+                answer(dialog);
+            };
+            timer.Start();
+        }
+
+        private static FieldInfo Field(string name) =>
+            typeof(MainForm).GetField(name, BindingFlags.Instance | BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public)
+            ?? throw new MissingFieldException(nameof(MainForm), name);
+
+        public void Dispose()
+        {
+            // Closed as the program does on shutdown, where no confirmation is asked.
+            Call("MainForm_FormClosing", Form, new FormClosingEventArgs(CloseReason.ApplicationExitCall, false));
+            Form.Dispose();
+            Pump();
+        }
+    }
+}
