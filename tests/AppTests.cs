@@ -27,7 +27,7 @@ namespace drasaTro.Tests
             {
                 Assert.Equal(3, ed.Pages.Length);
                 Assert.Equal(0, ed.PageIndex);
-                Assert.Equal(new Size(417, 625), ed.Page.Size);
+                Assert.Equal(new Size(1250, 1667), ed.Page.Size);
                 Assert.Equal(new[] { 0, 40, 80 }, ed.Pages.Select(TestFiles.SquareGrey).ToArray());
 
                 string output = Path.Combine(TestFiles.NewFolder(), "out.pdf");

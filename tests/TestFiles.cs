@@ -16,7 +16,7 @@ namespace drasaTro.Tests
         }
 
         /// <summary>
-        /// A PDF of <paramref name="pages"/> 200x300 pt pages (417x625 px at 150 dpi). Page i has a
+        /// A PDF of <paramref name="pages"/> 600x800 pt pages (1250x1667 px at 150 dpi). Page i has a
         /// 100 pt square at (20,20) pt in grey 40*i, so every page can be told from the others.
         /// </summary>
         public static string MakePdf(int pages)
@@ -27,8 +27,8 @@ namespace drasaTro.Tests
                 for (int i = 0; i < pages; i++)
                 {
                     var page = doc.AddPage();
-                    page.Width = XUnit.FromPoint(200);
-                    page.Height = XUnit.FromPoint(300);
+                    page.Width = XUnit.FromPoint(600);
+                    page.Height = XUnit.FromPoint(800);
                     using (var g = XGraphics.FromPdfPage(page))
                         g.DrawRectangle(new XSolidBrush(XColor.FromArgb(255, 40 * i, 40 * i, 40 * i)), 20, 20, 100, 100);
                 }
