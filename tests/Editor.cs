@@ -108,6 +108,20 @@ namespace drasaTro.Tests
             timer.Start();
         }
 
+        /// <summary>Answers the next file dialog with <paramref name="path"/>, typed and confirmed.</summary>
+        public static void ChooseFile(string path)
+        {
+            Answer<Form>(dialog =>
+            {
+                var all = Descendants(dialog).ToList();
+                all.OfType<ComboBox>().First(c => c.DropDownStyle != ComboBoxStyle.DropDownList).Text = path;
+                all.OfType<Button>().First(b => b.Text.Replace("&", "") == "Open" || b.Text.Replace("&", "") == "Save").PerformClick();
+            });
+        }
+
+        private static System.Collections.Generic.IEnumerable<Control> Descendants(Control c) =>
+            c.Controls.Cast<Control>().SelectMany(x => new[] { x }.Concat(Descendants(x)));
+
         private static FieldInfo Field(string name) =>
             typeof(MainForm).GetField(name, BindingFlags.Instance | BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public)
             ?? throw new MissingFieldException(nameof(MainForm), name);
