@@ -45,7 +45,7 @@ namespace drasaTro.Tests
             using (var ed = new Editor())
             {
                 string caption = null;
-                Editor.Answer<System.Windows.Forms.Form>(f => { caption = f.Text; f.Close(); });
+                Editor.Answer(f => { caption = f.Text; f.Close(); });
                 ed.Call("LoadFileFromPath", bad, false);
                 Assert.Equal("Error", caption);
                 Assert.Null(ed.Page);

@@ -111,7 +111,7 @@ namespace drasaTro.Tests
             string png = TestFiles.MakePng(50, 40, Color.Blue);
             using (var ed = AtActualSize())
             {
-                Editor.ChooseFile(png);
+                Editor.Answer(Editor.File(png));
                 Press(ed, "btnMainInsertImage_Click");
                 ed.Mouse("PictureBox1_SelectMouseDown", new Point(400, 400));
                 ed.Mouse("PictureBox1_SelectMouseUp", new Point(400, 400));
@@ -119,8 +119,7 @@ namespace drasaTro.Tests
 
                 // Make transparent, past the registration gate's notice, clears the clicked colour
                 // of the placed image.
-                Editor.Answer<Form>(notice => notice.Close());
-                Editor.Answer<MakeTransparentForm>(dlg =>
+                Editor.Answer(Editor.Dismiss, dlg =>
                 {
                     var t = typeof(MakeTransparentForm);
                     var flags = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;

@@ -90,34 +90,50 @@ namespace drasaTro.Tests
             System.Enum.Parse(typeof(MainForm).GetNestedType(enumType, BindingFlags.NonPublic), value);
 
         /// <summary>
-        /// Answers the next modal window of type <typeparamref name="T"/> (other than the main one)
-        /// from inside its modal loop, as a user would.
+        /// Answers the modal windows that open next (other than the main one), one step each in
+        /// turn, from inside their modal loops, as a user would.
         /// </summary>
-        public static void Answer<T>(Action<T> answer) where T : Form
+        public static void Answer(params Action<Form>[] steps)
         {
+            int next = 0;
+            Form last = null;
             var timer = new Timer { Interval = 100 };
+            Answering.Add(timer);
             timer.Tick += (s, e) =>
             {
-                T dialog = Application.OpenForms.OfType<T>().FirstOrDefault(f => !(f is MainForm) && f.Visible);
+                Form dialog = Application.OpenForms.Cast<Form>().LastOrDefault(f => !(f is MainForm) && f.Visible && f != last);
                 if (dialog == null)
                     return;
-                timer.Stop();
-                timer.Dispose();
-                answer(dialog);
+                last = dialog;
+                if (++next == steps.Length)
+                    timer.Stop();
+                try
+                {
+                    steps[next - 1](dialog);
+                }
+                catch (Exception ex)
+                {
+                    // Reported by Dispose; the window is closed so the test goes on.
+                    timer.Stop();
+                    AnswerError = new InvalidOperationException("answering " + dialog.GetType().Name + " '" + dialog.Text + "'", ex);
+                    dialog.Close();
+                }
             };
             timer.Start();
         }
 
-        /// <summary>Answers the next file dialog with <paramref name="path"/>, typed and confirmed.</summary>
-        public static void ChooseFile(string path)
+        private static readonly System.Collections.Generic.List<Timer> Answering = new System.Collections.Generic.List<Timer>();
+        private static Exception AnswerError;
+
+        public static readonly Action<Form> Dismiss = f => f.Close();
+
+        /// <summary>Types <paramref name="path"/> in a file dialog and confirms it.</summary>
+        public static Action<Form> File(string path) => dialog =>
         {
-            Answer<Form>(dialog =>
-            {
-                var all = Descendants(dialog).ToList();
-                all.OfType<ComboBox>().First(c => c.DropDownStyle != ComboBoxStyle.DropDownList).Text = path;
-                all.OfType<Button>().First(b => b.Text.Replace("&", "") == "Open" || b.Text.Replace("&", "") == "Save").PerformClick();
-            });
-        }
+            var all = Descendants(dialog).ToList();
+            all.OfType<ComboBox>().First(c => c.DropDownStyle != ComboBoxStyle.DropDownList).Text = path;
+            all.OfType<Button>().First(b => b.Text.Replace("&", "") == "Open" || b.Text.Replace("&", "") == "Save").PerformClick();
+        };
 
         private static System.Collections.Generic.IEnumerable<Control> Descendants(Control c) =>
             c.Controls.Cast<Control>().SelectMany(x => new[] { x }.Concat(Descendants(x)));
@@ -132,6 +148,17 @@ namespace drasaTro.Tests
             Call("MainForm_FormClosing", Form, new FormClosingEventArgs(CloseReason.ApplicationExitCall, false));
             Form.Dispose();
             Pump();
+            Answering.ForEach(t => t.Dispose());
+            Answering.Clear();
+            Exception error = AnswerError;
+            AnswerError = null;
+            if (error != null)
+                throw error;
         }
+
+        /// <summary>The menu item named <paramref name="name"/>, at any depth.</summary>
+        public static ToolStripItem Find(ToolStripItemCollection items, string name) =>
+            items.Cast<ToolStripItem>().Select(i => i.Name == name ? i
+                : i is ToolStripDropDownItem d ? Find(d.DropDownItems, name) : null).FirstOrDefault(i => i != null);
     }
 }
