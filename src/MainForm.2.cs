@@ -471,30 +471,16 @@ namespace drasaTro
         }
 
         /// <summary>
-        /// FullScreenPageWheelFilter calls this for every wheel message in the application. It
-        /// takes the same guards as TryHandleFullScreenPageKeys, and true swallows the message.
+        /// FullScreenPageWheelFilter calls this for every wheel message in the application. A
+        /// wheel step pages as PageUp or PageDown does, under the same guards, and true swallows
+        /// the message.
         /// </summary>
         private bool TryHandleFullScreenPageWheel(int delta)
         {
-            if (!_fullScreen)
-                return false;
-            // The continuous view scrolls with the wheel itself.
-            if (_pageDisplayMode == PageDisplayMode.Continuous)
-                return false;
-            if (_mainTextActive || _mainTextCreating)
-                return false;
-            if (pageFiles == null || pageFiles.Length == 0)
-                return false;
-            if (Form.ActiveForm != null && Form.ActiveForm != this)
-                return false;
             // Ctrl+wheel is left to zoom.
             if (delta == 0 || (Control.ModifierKeys & Keys.Control) != 0)
                 return false;
-            if (delta > 0)
-                GotoPrevPage();
-            else
-                GotoNextPage();
-            return true;
+            return TryHandleFullScreenPageKeys(delta > 0 ? Keys.Prior : Keys.Next);
         }
 
         protected override void OnPreviewKeyDown(PreviewKeyDownEventArgs e)

@@ -552,48 +552,37 @@ namespace drasaTro
 
         private void panelMainBgColor_Click(object sender, EventArgs e)
         {
-            using (ColorDialog colorDialog = new ColorDialog())
-            {
-                colorDialog.Color = _mainBgColor;
-                colorDialog.FullOpen = true;
-                if (colorDialog.ShowDialog(this) == DialogResult.OK)
-                {
-                    _mainBgColor = colorDialog.Color;
-                    panelMainBgColor.BackColor = _mainBgColor;
-                }
-            }
+            PickMainColor(ref _mainBgColor, panelMainBgColor);
         }
 
         private void panelMainBrushColor_Click(object sender, EventArgs e)
         {
-            using (ColorDialog colorDialog = new ColorDialog())
-            {
-                colorDialog.Color = _mainBrushColor;
-                colorDialog.FullOpen = true;
-                if (colorDialog.ShowDialog(this) == DialogResult.OK)
-                {
-                    _mainBrushColor = colorDialog.Color;
-                    panelMainBrushColor.BackColor = _mainBrushColor;
-                }
-            }
+            PickMainColor(ref _mainBrushColor, panelMainBrushColor);
         }
 
         private void panelMainFontColor_Click(object sender, EventArgs e)
         {
+            // A live text entry is drawn in the font colour, so it is repainted.
+            if (PickMainColor(ref _mainFontColor, panelMainFontColor) && _mainTextActive)
+            {
+                pbMain.Invalidate();
+            }
+        }
+
+        /// <summary>Lets the user choose a colour, shown in its preview panel; false on Cancel.</summary>
+        private bool PickMainColor(ref Color color, Panel preview)
+        {
             using (ColorDialog colorDialog = new ColorDialog())
             {
-                colorDialog.Color = _mainFontColor;
+                colorDialog.Color = color;
                 colorDialog.FullOpen = true;
-                if (colorDialog.ShowDialog(this) == DialogResult.OK)
+                if (colorDialog.ShowDialog(this) != DialogResult.OK)
                 {
-                    _mainFontColor = colorDialog.Color;
-                    panelMainFontColor.BackColor = _mainFontColor;
-                    // A live text entry is drawn in the font colour, so it is repainted.
-                    if (_mainTextActive)
-                    {
-                        pbMain.Invalidate();
-                    }
+                    return false;
                 }
+                color = colorDialog.Color;
+                preview.BackColor = color;
+                return true;
             }
         }
 
