@@ -61,10 +61,12 @@ namespace drasaTro
             }
 
             // The session is reset to image mode before the blank page loads, so LoadImageFromPath
-            // treats it as a plain image and the old thumbnails are dropped.
+            // treats it as a plain image and the old thumbnails and page list are dropped.
             _isPdf = false;
             lbImages.IsPdf = false;
             lbImages.SetFiles(null, -1);
+            pageFiles = null;
+            pageIndex = -1;
             LoadImageFromPath(tempPng);
             UpdateWindowTitle(forceUntitled: true);
             RefreshStatusSuggestion();
@@ -80,7 +82,7 @@ namespace drasaTro
             // dialog. This happens only if that file still exists.
             if (Control.ModifierKeys.HasFlag(Keys.Control) && File.Exists(doubleClickPath))
             {
-                LoadFileFromPath(doubleClickPath);
+                LoadFileFromPath(doubleClickPath, promptIfDirty: false);
                 return;
             }
             using (OpenFileDialog dlg = new OpenFileDialog())
@@ -90,7 +92,7 @@ namespace drasaTro
                 if (!string.IsNullOrEmpty(initialDir))
                     dlg.InitialDirectory = initialDir;
                 if (dlg.ShowDialog() == DialogResult.OK)
-                    LoadFileFromPath(dlg.FileName);
+                    LoadFileFromPath(dlg.FileName, promptIfDirty: false);
             }
         }
 
@@ -329,6 +331,7 @@ namespace drasaTro
         void UpdateSaveButtonState()
         {
             bool hasDoc = originalImage != null;
+            miFileSave.Enabled = hasDoc && _documentDirty;
             if (btnSave == null)
                 return;
             btnSave.Visible = hasDoc;

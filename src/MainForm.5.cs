@@ -610,6 +610,7 @@ namespace drasaTro
 				{
 				}
 
+				CloseCurrentDocumentSession();
 				MessageBox.Show(
 					"Failed to extract PDF pages: " + ex.Message,
 					"Error",

@@ -920,13 +920,14 @@ namespace drasaTro
         }
 
         // Each style button flips its flag, shows it as the button colour and stores it at once,
-        // like the font family and size. The canvas is redrawn only while a text entry is live.
+        // like the font family and size. The canvas is redrawn only while a text entry is live,
+        // and the focus goes back to the page then, so a typed space does not click the button.
         private void btnMainBold_Click(object sender, EventArgs e)
         {
             _mainBold = !_mainBold;
             btnMainBold.BackColor = _mainBold ? Color.LightSteelBlue : SystemColors.Control;
             SaveFontSettingsToRegistry();
-            if (_mainTextActive) pbMain.Invalidate();
+            if (_mainTextActive) { pbMain.Invalidate(); FocusPageKeepScroll(); }
         }
 
         private void btnMainItalic_Click(object sender, EventArgs e)
@@ -934,7 +935,7 @@ namespace drasaTro
             _mainItalic = !_mainItalic;
             btnMainItalic.BackColor = _mainItalic ? Color.LightSteelBlue : SystemColors.Control;
             SaveFontSettingsToRegistry();
-            if (_mainTextActive) pbMain.Invalidate();
+            if (_mainTextActive) { pbMain.Invalidate(); FocusPageKeepScroll(); }
         }
 
         private void btnMainUnderline_Click(object sender, EventArgs e)
@@ -942,7 +943,7 @@ namespace drasaTro
             _mainUnderline = !_mainUnderline;
             btnMainUnderline.BackColor = _mainUnderline ? Color.LightSteelBlue : SystemColors.Control;
             SaveFontSettingsToRegistry();
-            if (_mainTextActive) pbMain.Invalidate();
+            if (_mainTextActive) { pbMain.Invalidate(); FocusPageKeepScroll(); }
         }
 
         #endregion

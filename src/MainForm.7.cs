@@ -158,6 +158,9 @@ namespace drasaTro
             {
                 return;
             }
+            // Editing happens in the single-page view at 100%.
+            if (_pageDisplayMode != PageDisplayMode.SinglePage)
+                SetPageDisplayMode(PageDisplayMode.SinglePage);
             // View > Actual size and Ctrl+1 also come here at 100%. Without a target point the
             // view is left as it is instead of jumping back to the centre.
             if (_mainZoomActual && scrollToImagePx == null)

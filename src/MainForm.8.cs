@@ -297,14 +297,19 @@ namespace drasaTro
             _mainTextCaret = 0;
             SetMainTextOverlayVisible(false);
             pbMain.Cursor = Cursors.IBeam;
+            FocusPageKeepScroll();
+            RefreshStatusSuggestion();
+            pbMain.Invalidate();
+        }
+
+        private void FocusPageKeepScroll()
+        {
             Point scrollPos = mainImageScrollPanel.AutoScrollPosition;
             pbMain.Focus();
             // Focusing pbMain can make the scroll panel scroll it into view, so the position read
             // before Focus is written back. AutoScrollPosition reads negative offsets but takes
             // positive ones, hence the negation.
             mainImageScrollPanel.AutoScrollPosition = new Point(-scrollPos.X, -scrollPos.Y);
-            RefreshStatusSuggestion();
-            pbMain.Invalidate();
         }
 
         private void CancelMainTextEntry()

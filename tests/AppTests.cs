@@ -1,6 +1,7 @@
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Windows.Forms;
 using PdfSharp.Pdf.IO;
 using Xunit;
 
@@ -21,7 +22,7 @@ namespace drasaTro.Tests
         }
 
         [Fact]
-        public void OpensAPdfAsPagesRenderedAt150DpiAndSavesThemBack()
+        public void OpensAPdfAsPagesRenderedAt150DpiSavesAPageChangeBackAndNewStartsOneBlankPage()
         {
             using (var ed = Editor.WithPdf(3))
             {
@@ -30,25 +31,37 @@ namespace drasaTro.Tests
                 Assert.Equal(new Size(1250, 1667), ed.Page.Size);
                 Assert.Equal(new[] { 0, 40, 80 }, ed.Pages.Select(TestFiles.SquareGrey).ToArray());
 
-                string output = Path.Combine(TestFiles.NewFolder(), "out.pdf");
-                ed.Call("RebuildPdfFromTempFolder", output);
-                using (var saved = PdfReader.Open(output, PdfDocumentOpenMode.Import))
+                Editor.Find(((ContextMenuStrip)ed.Call("BuildUnifiedPageContextMenu", 1)).Items, "miPageRotateCW").PerformClick();
+                var save = ed.Control<ToolStripMenuItem>("miFileSave");
+                Assert.True(save.Enabled);
+                save.PerformClick();
+                Assert.False(save.Enabled);
+                using (var saved = PdfReader.Open(ed.Get<string>("_pdfSourcePath"), PdfDocumentOpenMode.Import))
+                {
                     Assert.Equal(3, saved.PageCount);
+                    Assert.True(saved.Pages[1].Width > saved.Pages[1].Height);
+                }
+
+                ed.Call("FileNewDocument");
+                Assert.Single(ed.Pages);
+                Assert.Equal(0, ed.PageIndex);
             }
         }
 
         [Fact]
-        public void AFileThatIsNotAPdfIsReportedAndNothingOpens()
+        public void AFileThatIsNotAPdfOpenedOverADocumentIsReportedAfterOneSavePromptAndClosesIt()
         {
             string bad = Path.Combine(TestFiles.NewFolder(), "bad.pdf");
             File.WriteAllText(bad, "not a pdf");
-            using (var ed = new Editor())
+            using (var ed = Editor.WithPdf(2))
             {
+                ed.Call("MarkDocumentDirty");
                 string caption = null;
-                Editor.Answer(f => { caption = f.Text; f.Close(); });
-                ed.Call("LoadFileFromPath", bad, false);
+                Editor.Answer(f => f.DialogResult = DialogResult.No, Editor.File(bad), f => { caption = f.Text; f.Close(); });
+                ed.Call("OpenFileBrowseDialog");
                 Assert.Equal("Error", caption);
                 Assert.Null(ed.Page);
+                Assert.Null(ed.Pages);
             }
         }
     }

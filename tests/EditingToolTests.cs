@@ -67,6 +67,11 @@ namespace drasaTro.Tests
                 ed.Drag(new Point(300, 400), new Point(900, 520));
                 foreach (char c in "Hello")
                     ed.Call("MainForm_KeyPress", ed.Form, new KeyPressEventArgs(c));
+                // A style button clicked while typing hands the keys back to the page.
+                ed.Control<Button>("btnMainBold").Focus();
+                Press(ed, "btnMainBold_Click");
+                Assert.Equal("0", vxFormUtil.ReadOneItemFromRegistry("editFontBold"));
+                Assert.True(ed.Control<PictureBox>("pbMain").Focused);
                 ed.Call("ProcessCmdKey", new Message(), Keys.Control | Keys.Enter);
                 Assert.False(ed.Get<bool>("_mainTextActive"));
 
@@ -77,8 +82,6 @@ namespace drasaTro.Tests
                         for (int y = 400; y < 520; y += 2)
                             if (bmp.GetPixel(x, y).R < 100) dark++;
                 Assert.True(dark > 100, "no text was drawn");
-                Press(ed, "btnMainBold_Click");
-                Assert.Equal("0", vxFormUtil.ReadOneItemFromRegistry("editFontBold"));
             }
         }
 

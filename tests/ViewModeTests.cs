@@ -48,7 +48,7 @@ namespace drasaTro.Tests
         }
 
         [Fact]
-        public void TwoPagesShowsASpreadAndPagesBySpreads()
+        public void TwoPagesShowsASpreadPagesBySpreadsAndZoom100LeavesIt()
         {
             using (var ed = Editor.WithPdf(3))
             {
@@ -60,6 +60,12 @@ namespace drasaTro.Tests
                 ed.Call("ProcessCmdKey", new Message(), Keys.Right);
                 Assert.Equal(2, ed.PageIndex);
                 Assert.Equal(2, ed.Get<int>("_docViewSpreadBase"));
+
+                // Zoom to 100% is for editing, so it leaves the spread for the single page.
+                ed.Control<ToolStripMenuItem>("miViewActualSize").PerformClick();
+                Assert.Equal(Editor.Nested("PageDisplayMode", "SinglePage"), ed.Get<object>("_pageDisplayMode"));
+                Assert.True(ed.Control<PictureBox>("pbMain").Visible);
+                Assert.True(ed.Get<bool>("_mainZoomActual"));
             }
         }
 
