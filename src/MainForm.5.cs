@@ -575,6 +575,7 @@ namespace drasaTro
 					if (!EnsurePdfPageCountAllowed(count))
 					{
 						try { Directory.Delete(pdfTempDir, true); } catch { }
+						CloseCurrentDocumentSession();
 						return;
 					}
 					BeginStatusProgress(count);

@@ -62,6 +62,14 @@ namespace drasaTro.Tests
                 Assert.Equal("Error", caption);
                 Assert.Null(ed.Page);
                 Assert.Null(ed.Pages);
+
+                ed.Call("LoadFileFromPath", TestFiles.MakePdf(2), false);
+                string title = ed.Form.Text;
+                Editor.Answer(f => { caption = f.Text; f.Close(); });
+                ed.Call("LoadFileFromPath", TestFiles.MakePdf(MainForm.MAX_PAGES + 1), false);
+                Assert.Equal(title, caption);
+                Assert.Null(ed.Page);
+                Assert.Null(ed.Pages);
             }
         }
     }

@@ -17,7 +17,7 @@ namespace drasaTro.Tests
 
         /// <summary>
         /// A PDF of <paramref name="pages"/> 600x800 pt pages (1250x1667 px at 150 dpi). Page i has a
-        /// 100 pt square at (20,20) pt in grey 40*i, so every page can be told from the others.
+        /// 100 pt square at (20,20) pt in grey 40*i mod 256, so every page can be told from the others.
         /// </summary>
         public static string MakePdf(int pages)
         {
@@ -30,7 +30,7 @@ namespace drasaTro.Tests
                     page.Width = XUnit.FromPoint(600);
                     page.Height = XUnit.FromPoint(800);
                     using (var g = XGraphics.FromPdfPage(page))
-                        g.DrawRectangle(new XSolidBrush(XColor.FromArgb(255, 40 * i, 40 * i, 40 * i)), 20, 20, 100, 100);
+                        g.DrawRectangle(new XSolidBrush(XColor.FromArgb(255, 40 * i % 256, 40 * i % 256, 40 * i % 256)), 20, 20, 100, 100);
                 }
                 doc.Save(path);
             }
