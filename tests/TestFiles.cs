@@ -17,7 +17,7 @@ namespace drasaTro.Tests
 
         /// <summary>
         /// A PDF of <paramref name="pages"/> 600x800 pt pages (1250x1667 px at 150 dpi). Page i has a
-        /// 100 pt square at (20,20) pt in grey 40*i mod 256, so every page can be told from the others.
+        /// 100 pt square at (20,20) pt in grey 40*i mod 256, so pages up to 32 can be told apart.
         /// </summary>
         public static string MakePdf(int pages)
         {
