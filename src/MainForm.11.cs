@@ -692,13 +692,11 @@ public partial class MainForm : Form
         };
         // Ctrl+Shift is captured when the submenu opens and on mouse-down. ToggleDivideMode reads
         // this flag when the item is clicked.
+        // Each opening sets the flag afresh, so one left from an earlier opening is dropped.
         this.miToolsDivide.DropDownOpening += delegate(object s, EventArgs ev)
         {
-            if ((Control.ModifierKeys & Keys.Control) != 0 &&
-                (Control.ModifierKeys & Keys.Shift) != 0)
-            {
-                this._divideSkipA5SaveOnToggle = true;
-            }
+            this._divideSkipA5SaveOnToggle = (Control.ModifierKeys & Keys.Control) != 0 &&
+                (Control.ModifierKeys & Keys.Shift) != 0;
         };
         this.miToolsDivideToggle = new ToolStripMenuItem("Turn Divide mode &ON")
         {

@@ -536,12 +536,10 @@ namespace drasaTro
         // ─────────────────────────────────────────────────────
         void MainForm_FormClosing(object sender, FormClosingEventArgs e)
         {
-            // Holding Ctrl skips both prompts. The return also skips every release step below.
-            if (ModifierKeys.HasFlag(Keys.Control))
-                return;
+            // Holding Ctrl skips both prompts, but not the release steps below.
             // Prompts appear only for user-initiated closes. Shutdown, task manager or
             // programmatic exits close without asking.
-            if (e.CloseReason == CloseReason.UserClosing)
+            if (!ModifierKeys.HasFlag(Keys.Control) && e.CloseReason == CloseReason.UserClosing)
             {
                 if (_documentDirty)
                 {
@@ -640,9 +638,9 @@ namespace drasaTro
 
         private void lblHelp_Click(object sender, EventArgs e)
         {
-            ScreenCaptureWinForms.QuickHelpForm dlg = new ScreenCaptureWinForms.QuickHelpForm();
             // The help form is modal and owned by the main window.
-            dlg.ShowDialog(this);
+            using (ScreenCaptureWinForms.QuickHelpForm dlg = new ScreenCaptureWinForms.QuickHelpForm())
+                dlg.ShowDialog(this);
 
         }
     }

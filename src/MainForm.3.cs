@@ -131,7 +131,13 @@ namespace drasaTro
                     if (dr == DialogResult.Cancel)
                         return;
                     if (dr == DialogResult.Yes)
+                    {
                         SaveDocument();
+                        // A failed or cancelled save leaves the document dirty, so Merge stops
+                        // rather than losing the edits.
+                        if (_documentDirty)
+                            return;
+                    }
                 }
                 if (pdfSession)
                     TrackPdfFeature("Merge");

@@ -798,9 +798,9 @@ namespace drasaTro
             int prev = txtDebug.Text.LastIndexOf("\nSel ", StringComparison.Ordinal);
             if (prev >= 0)
             {
-                int lineEnd = txtDebug.Text.IndexOf('\n', prev + 1);
+                int lineEnd = txtDebug.Text.IndexOfAny(new[] { '\r', '\n' }, prev + 1);
                 // Starts one past the found newline so that the newline itself is kept. The
-                // replacement runs up to the next newline, or to the end of the text.
+                // replacement runs up to the next line break, or to the end of the text.
                 int start = prev + 1;
                 int length = (lineEnd >= 0 ? lineEnd : txtDebug.Text.Length) - start;
                 txtDebug.Select(start, length);
@@ -826,7 +826,7 @@ namespace drasaTro
             int prev = txtDebug.Text.LastIndexOf("\nImg ", StringComparison.Ordinal);
             if (prev >= 0)
             {
-                int lineEnd = txtDebug.Text.IndexOf('\n', prev + 1);
+                int lineEnd = txtDebug.Text.IndexOfAny(new[] { '\r', '\n' }, prev + 1);
                 int start = prev + 1;
                 int length = (lineEnd >= 0 ? lineEnd : txtDebug.Text.Length) - start;
                 txtDebug.Select(start, length);
@@ -893,7 +893,11 @@ namespace drasaTro
                 g.DrawImage(memNameCardTop, 0, 0);
                 g.DrawImage(memNameCardBottom, 0, memNameCardTop.Height);
             }
+            Image shown = pbMain.Image;
             pbMain.Image = combined;
+            // A card shown before is disposed; the page's own bitmap stays.
+            if (shown != originalImage)
+                shown?.Dispose();
             // The old selection belongs to the previous picture, so it is dropped.
             selRect = Rectangle.Empty;
             selDragging = false;

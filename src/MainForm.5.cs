@@ -28,9 +28,11 @@ namespace drasaTro
 			{
 				return;
 			}
-			string outDir = string.IsNullOrEmpty(imageFullPath)
+			// The card goes beside the open document, not into its temporary working folder.
+			string docPath = GetCurrentDocumentFullPath();
+			string outDir = string.IsNullOrEmpty(docPath)
 			   ? Environment.GetFolderPath(Environment.SpecialFolder.MyPictures)
-			   : Path.GetDirectoryName(imageFullPath);
+			   : Path.GetDirectoryName(docPath);
 
 
 			// The name has one-second resolution, so two saves in the same second target the same

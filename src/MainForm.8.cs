@@ -179,10 +179,10 @@ namespace drasaTro
         {
             string t = _mainLiveText.ToString();
             int pos = Math.Max(0, Math.Min(_mainTextCaret, t.Length));
-            // The pos == 0 test keeps LastIndexOf from getting a start index of -1. Example:
-            // "ab\ncd" with the caret at 4 gives a newline at 2, so lineStart 3 and col 1; Up then
-            // lands at 0 + min(1, 2) = 1.
-            int lineStart = pos == 0 ? 0 : t.LastIndexOf('\n', pos - 1);
+            // The pos == 0 test keeps LastIndexOf from getting a start index of -1; like a miss, it
+            // gives lineStart 0. Example: "ab\ncd" with the caret at 4 gives a newline at 2, so
+            // lineStart 3 and col 1; Up then lands at 0 + min(1, 2) = 1.
+            int lineStart = pos == 0 ? -1 : t.LastIndexOf('\n', pos - 1);
             lineStart = lineStart < 0 ? 0 : lineStart + 1;
             int col = pos - lineStart;
             if (lineDelta < 0)
@@ -231,7 +231,7 @@ namespace drasaTro
         {
             string t = _mainLiveText.ToString();
             int pos = Math.Max(0, Math.Min(_mainTextCaret, t.Length));
-            int nl = pos == 0 ? 0 : t.LastIndexOf('\n', pos - 1);
+            int nl = pos == 0 ? -1 : t.LastIndexOf('\n', pos - 1);
             _mainTextCaret = nl < 0 ? 0 : nl + 1;
             InvalidateMainTextCaret();
         }
@@ -248,27 +248,32 @@ namespace drasaTro
         /// <summary>
         /// Copy and cut act on the whole text; there is no selection range.
         /// </summary>
-        private void CopyMainTextToClipboard()
+        private bool CopyMainTextToClipboard()
         {
             string t = _mainLiveText.ToString();
             if (string.IsNullOrEmpty(t))
             {
-                return;
+                return false;
             }
-            // Clipboard access can throw while another process holds the clipboard, and failures
-            // are ignored.
+            // Clipboard access can throw while another process holds the clipboard. The failure is
+            // only reported back, so Cut keeps the text.
             try
             {
                 Clipboard.SetText(t.Replace("\n", Environment.NewLine));
+                return true;
             }
             catch
             {
+                return false;
             }
         }
 
         private void CutMainTextToClipboard()
         {
-            CopyMainTextToClipboard();
+            if (!CopyMainTextToClipboard())
+            {
+                return;
+            }
             _mainLiveText.Clear();
             _mainTextCaret = 0;
             InvalidateMainTextCaret();
@@ -1054,7 +1059,7 @@ namespace drasaTro
             // The selection corners are mapped to image coordinates, and the area is cut to the
             // page.
             int x = Math.Max(0, a.X), y = Math.Max(0, a.Y);
-            int w = Math.Min(originalImage.Width - x, b.X - a.X), h = Math.Min(originalImage.Height - y, b.Y - a.Y);
+            int w = Math.Min(originalImage.Width - x, b.X - x), h = Math.Min(originalImage.Height - y, b.Y - y);
             if (w <= 0 || h <= 0)
             {
                 return;
@@ -1194,7 +1199,7 @@ namespace drasaTro
             Point a = TranslateZoomMousePosition(new Point(selRect.Left, selRect.Top));
             Point b = TranslateZoomMousePosition(new Point(selRect.Right, selRect.Bottom));
             int x = Math.Max(0, a.X), y = Math.Max(0, a.Y);
-            int w = Math.Min(originalImage.Width - x, b.X - a.X), h = Math.Min(originalImage.Height - y, b.Y - a.Y);
+            int w = Math.Min(originalImage.Width - x, b.X - x), h = Math.Min(originalImage.Height - y, b.Y - y);
             if (w <= 0 || h <= 0)
             {
                 return null;

@@ -79,10 +79,10 @@ namespace drasaTro
             Point bottomRight = TranslateZoomMousePosition(new Point(selRect.Right, selRect.Bottom));
             int cropX = Math.Max(0, topLeft.X);
             int cropY = Math.Max(0, topLeft.Y);
-            // The width is cut back at the image's right edge. On a 1000 px wide image, corners at
-            // x 950 and 1100 give min(1000 - 950, 150) = 50.
-            int width = Math.Min(originalImage.Width - cropX, bottomRight.X - topLeft.X);
-            int height = Math.Min(originalImage.Height - cropY, bottomRight.Y - topLeft.Y);
+            // The width runs from the clamped left edge and is cut back at the image's right edge.
+            // On a 1000 px wide image, corners at x 950 and 1100 give min(1000 - 950, 150) = 50.
+            int width = Math.Min(originalImage.Width - cropX, bottomRight.X - cropX);
+            int height = Math.Min(originalImage.Height - cropY, bottomRight.Y - cropY);
             if (width <= 0 || height <= 0)
             {
                 return;
@@ -247,6 +247,8 @@ namespace drasaTro
             ContextMenuStrip menu = new ContextMenuStrip();
             AppendSelRectMenuItems(menu.Items);
             AttachContextMenuStatusTips(menu, false);
+            // Disposed once the menu has closed and its click has run.
+            menu.Closed += (s, e) => BeginInvoke((Action)menu.Dispose);
 
             menu.Show(pbMain, clickPt);
         }
@@ -381,7 +383,15 @@ namespace drasaTro
                 // FilterIndex is 1-based, and 2 is the JPEG entry. The chosen filter decides the
                 // format, not the extension typed in the file name.
                 ImageFormat fmt = dlg.FilterIndex == 2 ? ImageFormat.Jpeg : ImageFormat.Png;
-                crop.Save(dlg.FileName, fmt);
+                try
+                {
+                    crop.Save(dlg.FileName, fmt);
+                }
+                catch (Exception ex)
+                {
+                    MessageBox.Show("Export failed:\n" + ex.Message, Text,
+                        MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                }
             }
         }
 
@@ -410,8 +420,8 @@ namespace drasaTro
             Bitmap baseImg = originalImage;
             int cropX = Math.Max(0, topLeft.X);
             int cropY = Math.Max(0, topLeft.Y);
-            int width = Math.Min(baseImg.Width - cropX, bottomRight.X - topLeft.X);
-            int height = Math.Min(baseImg.Height - cropY, bottomRight.Y - topLeft.Y);
+            int width = Math.Min(baseImg.Width - cropX, bottomRight.X - cropX);
+            int height = Math.Min(baseImg.Height - cropY, bottomRight.Y - cropY);
             if (width <= 0 || height <= 0)
             {
                 CancelCropSelection();

@@ -210,8 +210,8 @@ namespace drasaTro
             int y = Math.Max(0, r.Y);
             int maxW = imageSize.Width - x;
             int maxH = imageSize.Height - y;
-            int w = Math.Min(r.Width, maxW);
-            int h = Math.Min(r.Height, maxH);
+            int w = Math.Min(r.Right - x, maxW);
+            int h = Math.Min(r.Bottom - y, maxH);
             if (w < 1)
                 w = 1;
             if (h < 1)
@@ -989,6 +989,8 @@ namespace drasaTro
             var cms = new ContextMenuStrip();
             AppendDivideRectMenuItems(cms.Items);
             AttachContextMenuStatusTips(cms, false);
+            // Disposed once the menu has closed and its click has run.
+            cms.Closed += (s, e) => BeginInvoke((Action)cms.Dispose);
             cms.Show(pbMain, clickPt);
         }
 

@@ -305,6 +305,8 @@ namespace drasaTro
                 if (form.pageFiles == null || _count <= 0) return;
                 if (_insertAt < 0 || _insertAt + _count > form.pageFiles.Length) return;
                 // Pages are snapshotted before removal, because Redo has no other copy of them.
+                // Snapshots of an earlier undo are deleted first, as Redo copied them already.
+                Dispose();
                 _removedSnaps = new string[_count];
                 for (int k = 0; k < _count; k++)
                 {

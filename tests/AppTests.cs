@@ -49,6 +49,24 @@ namespace drasaTro.Tests
         }
 
         [Fact]
+        public void MergeKeepsTheDocumentWhenItsSaveIsCancelled()
+        {
+            using (var ed = new Editor())
+            {
+                ed.Call("FileNewDocument");
+                ed.Call("MarkDocumentDirty");
+                // Yes to Merge, Yes to saving, then the untitled page's Save As is cancelled.
+                Form next = null;
+                Editor.Answer(f => f.DialogResult = DialogResult.Yes, f => f.DialogResult = DialogResult.Yes, Editor.Dismiss,
+                    f => { next = f; f.Close(); });
+                ed.Control<ToolStripMenuItem>("miFileMergePdfs").PerformClick();
+                Assert.Null(next);
+                Assert.NotNull(ed.Page);
+                Assert.True(ed.Get<bool>("_documentDirty"));
+            }
+        }
+
+        [Fact]
         public void AFileThatIsNotAPdfOpenedOverADocumentIsReportedAfterOneSavePromptAndClosesIt()
         {
             string bad = Path.Combine(TestFiles.NewFolder(), "bad.pdf");

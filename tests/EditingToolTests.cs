@@ -65,8 +65,15 @@ namespace drasaTro.Tests
 
                 Press(ed, "btnMainTextTool_Click");
                 ed.Drag(new Point(300, 400), new Point(900, 520));
-                foreach (char c in "Hello")
+                foreach (char c in "Hello.")
                     ed.Call("MainForm_KeyPress", ed.Form, new KeyPressEventArgs(c));
+                ed.Call("ProcessCmdKey", new Message(), Keys.Enter);
+                ed.Call("MainForm_KeyPress", ed.Form, new KeyPressEventArgs('b'));
+                // Home at the start of the text stays there, and Down goes to the next line's start.
+                foreach (Keys key in new[] { Keys.Up, Keys.Home, Keys.Home, Keys.Down })
+                    ed.Call("ProcessCmdKey", new Message(), key);
+                ed.Call("MainForm_KeyPress", ed.Form, new KeyPressEventArgs('a'));
+                Assert.Equal("Hello.\nab", ed.Get<System.Text.StringBuilder>("_mainLiveText").ToString());
                 // A style button clicked while typing hands the keys back to the page.
                 ed.Control<Button>("btnMainBold").Focus();
                 Press(ed, "btnMainBold_Click");

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace drasaTro.Tests
 {
-    /// <summary>The thumbnail right-click menu, the Page and Edit menus and Tools ▸ Page numbering.</summary>
+    /// <summary>The thumbnail right-click menu, the Page and Edit menus, Tools ▸ Page numbering and Tools ▸ Divide.</summary>
     public class PageOperationTests
     {
         private const BindingFlags Private = BindingFlags.Instance | BindingFlags.NonPublic;
@@ -226,6 +226,33 @@ namespace drasaTro.Tests
                 PageMenu(ed, 1, "miPageSplitPdf");
                 Assert.Equal(1, PageCount(Path.Combine(folder, "doc_part1.pdf")));
                 Assert.Equal(2, PageCount(Path.Combine(folder, "doc_part2.pdf")));
+            }
+        }
+
+        [Fact]
+        public void DivideSplitsThePageAlongTwoBoxesAndABoxMovedPastTheEdgeKeepsItsRightEdge()
+        {
+            using (var ed = Editor.WithPdf(1))
+            {
+                // At 100%, display and page pixels coincide.
+                ed.Call("ApplyMainZoomActual", (Point?)null);
+                string a5 = Path.Combine(TestFiles.NewFolder(), "A5-in.pdf");
+                Editor.Answer(Editor.File(a5));
+                ed.Call("ToggleDivideMode");
+                Assert.Equal(1, PageCount(a5));
+
+                ed.Call("DrawOrApplyDivideRect", 1);
+                ed.Drag(new Point(60, 60), new Point(260, 460));
+                ed.Call("DrawOrApplyDivideRect", 2);
+                ed.Drag(new Point(600, 60), new Point(900, 460));
+                // Box 1 is moved left as far as it goes: half of it past the page's edge.
+                ed.Drag(new Point(160, 200), new Point(-200, 200));
+                ed.Call("DivideCurrentPageIntoTwo");
+
+                Assert.Equal(2, ed.Pages.Length);
+                Assert.Equal(new Size(100, 400), ed.Page.Size);
+                using (var rightHalf = new Bitmap(ed.Pages[1]))
+                    Assert.Equal(new Size(300, 400), rightHalf.Size);
             }
         }
 

@@ -95,6 +95,38 @@ namespace drasaTro.Tests
         }
 
         [Fact]
+        public void ASelectionStretchedIntoTheMarginIsErasedAndCroppedOnlyUpToItsOwnEdges()
+        {
+            using (var ed = Editor.WithPdf(1))
+            {
+                // Fitted, the page has a margin on its left. A right-drag inside the black square
+                // makes the selection, and its left handle is dragged into that margin.
+                Rectangle page = (Rectangle)ed.Call("GetImageRenderRect");
+                Point a = new Point(page.X + 40, page.Y + 40), b = new Point(page.X + 80, page.Y + 80);
+                ed.Mouse("PictureBox1_SelectMouseDown", a, MouseButtons.Right);
+                ed.Mouse("PictureBox1_SelectMouseMove", new Point(a.X + 20, a.Y + 20), MouseButtons.Right);
+                ed.Mouse("PictureBox1_SelectMouseMove", b, MouseButtons.Right);
+                ed.Mouse("PictureBox1_SelectMouseUp", b, MouseButtons.Right);
+                ed.Drag(new Point(a.X, a.Y + 20), new Point(page.X - 20, a.Y + 20));
+                Rectangle sel = ed.Get<Rectangle>("selRect");
+                Assert.True(sel.Left < page.X);
+                Point topLeft = (Point)ed.Call("TranslateZoomMousePosition", sel.Location);
+                Point right = (Point)ed.Call("TranslateZoomMousePosition", new Point(sel.Right, sel.Bottom));
+
+                // Delete erases up to the selection's right edge; the square goes on past it.
+                ed.Call("ProcessCmdKey", new Message(), Keys.Delete);
+                Assert.Equal(Color.White.ToArgb(), ed.Page.GetPixel(right.X - 10, right.Y - 10).ToArgb());
+                Assert.Equal(Color.Black.ToArgb(), ed.Page.GetPixel(right.X + 10, right.Y - 10).ToArgb());
+
+                // Crop keeps the same part of the page.
+                ed.Call("PerformUndo");
+                ed.Set("selRect", sel);
+                ed.Call("ApplyCropFromUi");
+                Assert.Equal(new Size(right.X, right.Y - topLeft.Y), ed.Page.Size);
+            }
+        }
+
+        [Fact]
         public void ThePageShowsAZoomInAndAZoomOutCursorBuiltFromBitmaps()
         {
             using (var ed = Editor.WithPdf(1))
