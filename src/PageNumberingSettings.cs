@@ -11,8 +11,9 @@ namespace drasaTro
 	public sealed class PageNumberingSettings
 	{
 		/// <summary>
-		/// Positions are computed from the number's size only. The prefix is then drawn to its
-		/// left, so centered placements center the number rather than the whole label.
+		/// Positions are computed from the number's size, and left placements also leave room for
+		/// the prefix. The prefix is then drawn to its left, so centered placements center the
+		/// number rather than the whole label.
 		/// </summary>
 		public PageNumberLocation Location = PageNumberLocation.BottomCenter;
 		public int StartAtPage = 1;
@@ -102,7 +103,7 @@ namespace drasaTro
 				switch (s.Location)
 				{
 					case PageNumberLocation.TopLeft:
-						drawX = margin + s.OffsetX;
+						drawX = margin + prefixTextSize.Width + s.OffsetX;
 						drawY = margin + s.OffsetY;
 						break;
 					case PageNumberLocation.TopCenter:
@@ -114,7 +115,7 @@ namespace drasaTro
 						drawY = margin + s.OffsetY;
 						break;
 					case PageNumberLocation.BottomLeft:
-						drawX = margin + s.OffsetX;
+						drawX = margin + prefixTextSize.Width + s.OffsetX;
 						drawY = pageSize.Height - margin - numberTextSize.Height + s.OffsetY;
 						break;
 					case PageNumberLocation.BottomRight:
@@ -132,7 +133,7 @@ namespace drasaTro
 				if (!string.IsNullOrEmpty(prefixText))
 				{
 					// The prefix's right edge touches the number's left edge, so in left
-					// placements the prefix extends past the margin.
+					// placements the prefix starts at the margin.
 					g.DrawString(prefixText, drawFont, drawBrush, drawX - prefixTextSize.Width, drawY);
 				}
 

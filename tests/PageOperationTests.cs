@@ -302,6 +302,22 @@ namespace drasaTro.Tests
 
                 ed.Call("PerformUndo");
                 Assert.All(before.Keys, p => Assert.Equal(0, Changed(before[p], p)));
+
+                // Top left with the prefix "Page": the whole label lies inside the page's margin,
+                // so the leftmost columns stay as they were.
+                Editor.Answer(Editor.Dismiss, f =>
+                {
+                    var dlg = (PageNumberingForm)f;
+                    ((RadioButton)typeof(PageNumberingForm).GetField("rbTopLeft", Private).GetValue(dlg)).Checked = true;
+                    ((RadioButton)typeof(PageNumberingForm).GetField("rbPrefixPage", Private).GetValue(dlg)).Checked = true;
+                    typeof(PageNumberingForm).GetMethod("btnOK_Click", Private).Invoke(dlg, new object[] { null, EventArgs.Empty });
+                });
+                ed.Call("OpenPageNumberingDialog");
+                Assert.True(Changed(before[ed.Pages[0]], ed.Pages[0]) > 0);
+                using (var now = new Bitmap(ed.Pages[0]))
+                    for (int y = 0; y < now.Height; y++)
+                        for (int x = 0; x < 8; x++)
+                            Assert.Equal(before[ed.Pages[0]].GetPixel(x, y), now.GetPixel(x, y));
             }
         }
     }
