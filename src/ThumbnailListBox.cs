@@ -25,14 +25,16 @@ namespace drasaTro
         private const int TEXT_HEIGHT = 20;
 
         private const int MIN_THUMB = 40; // never shrink below this
+        private const int MAX_THUMB = 255 - TEXT_HEIGHT - 12; // a list box row is at most 255 px
         private const int CB_SIZE = 16;
         private const int CB_OFFSET = 6;
 
         /// <summary>
-        /// Example: client width 200 gives a 192 px thumbnail; any width under 48 still gives 40.
+        /// Example: client width 200 gives a 192 px thumbnail; any width under 48 still gives 40,
+        /// and any width over 231 gives 223.
         /// </summary>
         private int ThumbSize
-            => Math.Max(MIN_THUMB, ClientSize.Width - 8);
+            => Math.Max(MIN_THUMB, Math.Min(MAX_THUMB, ClientSize.Width - 8));
 
         /// <summary>
         /// The 12 px covers the 4 px top padding, the 2 px gap above the label and the 6 px left

@@ -30,6 +30,11 @@ namespace drasaTro.Tests
                 Assert.Equal(0, ed.PageIndex);
                 Assert.Equal(new Size(1250, 1667), ed.Page.Size);
                 Assert.Equal(new[] { 0, 40, 80 }, ed.Pages.Select(TestFiles.SquareGrey).ToArray());
+                // A page list wider than 231 px, as at 150% scaling, keeps its rows at the 255 px a
+                // list box row can be.
+                ed.Control<Panel>("imageListPanel").Width = 300;
+                Editor.Pump();
+                Assert.Equal(255, ed.Control<ThumbnailListBox>("lbImages").ItemHeight);
 
                 Editor.Find(((ContextMenuStrip)ed.Call("BuildUnifiedPageContextMenu", 1)).Items, "miPageRotateCW").PerformClick();
                 var save = ed.Control<ToolStripMenuItem>("miFileSave");
