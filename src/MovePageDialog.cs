@@ -187,13 +187,26 @@ namespace drasaTro
                     // BeginInvoke needs a window handle. Without one, this tile keeps its grey
                     // placeholder.
                     if (IsHandleCreated)
-                        BeginInvoke((Action)(() =>
+                    {
+                        try
                         {
-                            // Checked once more on the UI thread, because the form may close
-                            // between BeginInvoke and this callback running.
-                            if (!cts.IsCancellationRequested)
-                                capTile.SetThumbnail(capThumb);
-                        }));
+                            BeginInvoke((Action)(() =>
+                            {
+                                // Checked once more on the UI thread, because the form may close
+                                // between BeginInvoke and this callback running.
+                                if (!cts.IsCancellationRequested)
+                                    capTile.SetThumbnail(capThumb);
+                                else
+                                    capThumb?.Dispose();
+                            }));
+                        }
+                        catch (InvalidOperationException)
+                        {
+                            // The dialog closed and lost its handle after the check above.
+                            capThumb?.Dispose();
+                            return;
+                        }
+                    }
                 }
             });
         }
