@@ -283,6 +283,13 @@ namespace drasaTro
                 Invalidate();
             }
 
+            protected override void Dispose(bool disposing)
+            {
+                if (disposing)
+                    _thumb?.Dispose();
+                base.Dispose(disposing);
+            }
+
             protected override void OnMouseClick(MouseEventArgs e)
             {
                 base.OnMouseClick(e);
