@@ -259,7 +259,7 @@ namespace drasaTro
 
         private void WireControlHints()
         {
-            var tip = new ToolTip
+            var tip = new ToolTip(components)
             {
                 AutoPopDelay = 20000,
                 InitialDelay = 400,
