@@ -39,8 +39,8 @@ namespace drasaTro
 				using (font)
 				using (SolidBrush brush = new SolidBrush(Color.FromArgb(64, 64, 64)))
 				{
-					StringFormat sf = new StringFormat { Alignment = StringAlignment.Center, LineAlignment = StringAlignment.Center };
-					g.DrawString(symbol, font, brush, new RectangleF(0, 0, 16, 16), sf);
+					using (StringFormat sf = new StringFormat { Alignment = StringAlignment.Center, LineAlignment = StringAlignment.Center })
+						g.DrawString(symbol, font, brush, new RectangleF(0, 0, 16, 16), sf);
 				}
 			}
 			// The caller owns the returned Bitmap and must dispose it.
