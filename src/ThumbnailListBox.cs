@@ -841,6 +841,7 @@ namespace drasaTro
                     BeginInvoke((Action)delegate
                     {
                         if (ct.IsCancellationRequested) { thumb?.Dispose(); return; }
+                        item.Thumbnail?.Dispose();
                         item.Thumbnail = thumb;
                         InvalidateItem(index);
                     });
@@ -889,6 +890,7 @@ namespace drasaTro
                                 thumb?.Dispose();
                                 return;
                             }
+                            capture.Thumbnail?.Dispose();
                             capture.Thumbnail = thumb;
                             // The item is looked up again here because its position may have
                             // changed since it was queued; -1 means it is no longer in the list,
