@@ -114,6 +114,7 @@ namespace drasaTro
 
         private CancellationTokenSource _cts = new CancellationTokenSource();
         private int _prevSelectedIndex = -1;
+        private ContextMenuStrip _contextMenu; // the last menu shown, disposed when the next one is built
 
         // ── Constructor ───────────────────────────────────────────────────────
 
@@ -513,6 +514,8 @@ namespace drasaTro
                 : BuildLegacyContextMenu(idx);
             // A builder may return null to show no menu for that row.
             if (cms == null) return;
+            _contextMenu?.Dispose();
+            _contextMenu = cms;
             cms.Show(this, location);
         }
 
@@ -936,6 +939,7 @@ namespace drasaTro
                 _cts.Dispose();
                 foreach (ThumbnailItem item in Items)
                     item.Thumbnail?.Dispose();
+                _contextMenu?.Dispose();
             }
             base.Dispose(disposing);
         }
