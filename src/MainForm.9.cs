@@ -247,8 +247,8 @@ namespace drasaTro
             ContextMenuStrip menu = new ContextMenuStrip();
             AppendSelRectMenuItems(menu.Items);
             AttachContextMenuStatusTips(menu, false);
-            // Disposed once the menu has closed and its click has run.
-            menu.Closed += (s, e) => BeginInvoke((Action)menu.Dispose);
+            _pageContextMenu?.Dispose();
+            _pageContextMenu = menu;
 
             menu.Show(pbMain, clickPt);
         }

@@ -989,15 +989,18 @@ namespace drasaTro
             var cms = new ContextMenuStrip();
             AppendDivideRectMenuItems(cms.Items);
             AttachContextMenuStatusTips(cms, false);
-            // Disposed once the menu has closed and its click has run.
-            cms.Closed += (s, e) => BeginInvoke((Action)cms.Dispose);
+            _pageContextMenu?.Dispose();
+            _pageContextMenu = cms;
             cms.Show(pbMain, clickPt);
         }
 
         protected override void Dispose(bool disposing)
         {
             if (disposing)
+            {
                 components?.Dispose();
+                _pageContextMenu?.Dispose();
+            }
             base.Dispose(disposing);
         }
     }

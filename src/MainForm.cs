@@ -22,6 +22,7 @@ namespace drasaTro
 
         // ── Selection / crop state ───────────────────────────
         private Rectangle selRect = Rectangle.Empty;
+        private ContextMenuStrip _pageContextMenu; // the last selection or divide box menu, disposed when the next one is shown
         private Point selStart;
         private Point selEnd;
         private bool selDragging;
