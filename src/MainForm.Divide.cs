@@ -576,7 +576,7 @@ namespace drasaTro
             }
 
             _divideDrawDragging = true;
-            _divideDrawStart = ClampToPictureBox(displayPt);
+            _divideDrawStart = ClampToRenderedImage(displayPt);
             _divideDrawCur = _divideDrawStart;
             _divideActiveSlot = _divideDrawSlot;
             pbMain.Cursor = Cursors.Cross;
@@ -588,7 +588,7 @@ namespace drasaTro
         {
             if (!_divideDrawDragging)
                 return false;
-            _divideDrawCur = ClampToPictureBox(e.Location);
+            _divideDrawCur = ClampToRenderedImage(e.Location);
             pbMain.Invalidate();
             return true;
         }

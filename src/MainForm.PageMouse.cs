@@ -40,7 +40,7 @@ namespace drasaTro
         /// Clamps to the drawn image area, not the whole picture box, so a selection never extends
         /// into the letterbox margins.
         /// </summary>
-        Point ClampToPictureBox(Point p)
+        Point ClampToRenderedImage(Point p)
         {
             Rectangle r = GetImageRenderRect();
             // Right and Bottom are exclusive, so 1 is subtracted to keep the point on the last
@@ -52,7 +52,7 @@ namespace drasaTro
 
         // ── Global mouse event handlers ─────────────────────────────────────
 
-        private void PictureBox1_SelectMouseDown(object sender, MouseEventArgs e)
+        private void PbMain_SelectMouseDown(object sender, MouseEventArgs e)
         {
             if (originalImage == null) return;
             // Right-button priority: cancel text entry first, then divide slots, then the placed
@@ -287,7 +287,7 @@ namespace drasaTro
             }
         }
 
-        private void PictureBox1_SelectMouseMove(object sender, MouseEventArgs e)
+        private void PbMain_SelectMouseMove(object sender, MouseEventArgs e)
         {
             if (originalImage == null) return;
 
@@ -478,8 +478,8 @@ namespace drasaTro
                     {
                         _rectDragConfirmed = true;
                         selDragging = true;
-                        selStart = ClampToPictureBox(_rectDownPt);
-                        selEnd = ClampToPictureBox(e.Location);
+                        selStart = ClampToRenderedImage(_rectDownPt);
+                        selEnd = ClampToRenderedImage(e.Location);
                         // The old selection and its crop overlay are cleared while the new rubber
                         // band is drawn.
                         selRect = Rectangle.Empty;
@@ -492,7 +492,7 @@ namespace drasaTro
                 }
                 else if (selDragging)
                 {
-                    selEnd = ClampToPictureBox(e.Location);
+                    selEnd = ClampToRenderedImage(e.Location);
                     pbMain.Invalidate();
                     DebugSelRect(GetSelectionRect(selStart, selEnd));
                 }
@@ -514,7 +514,7 @@ namespace drasaTro
             else { UpdatePbMainZoomCursor(); }
         }
 
-        private void PictureBox1_SelectMouseUp(object sender, MouseEventArgs e)
+        private void PbMain_SelectMouseUp(object sender, MouseEventArgs e)
         {
             if (_mainEditTool == MainEditTool.Text)
             {
@@ -562,7 +562,7 @@ namespace drasaTro
                 {
                     selDragging = false;
                     _rectDragConfirmed = false;
-                    selEnd = ClampToPictureBox(e.Location);
+                    selEnd = ClampToRenderedImage(e.Location);
                     selRect = GetSelectionRect(selStart, selEnd);
                     DebugSelRect(selRect);
                     UpdatePbMainZoomCursor();
@@ -659,7 +659,7 @@ namespace drasaTro
             }
         }
 
-        private void PictureBox1_Paint(object sender, PaintEventArgs e)
+        private void PbMain_Paint(object sender, PaintEventArgs e)
         {
             // The deletion mark is painted first, so edit previews and the selection draw on top
             // of it.

@@ -1439,7 +1439,7 @@ namespace drasaTro
 			LayoutDocView();
 			// A page chosen by a click in the view is not scrolled; one reached otherwise is
 			// brought to the top unless it is already fully shown.
-			if (_pageDisplayMode == PageDisplayMode.Continuous && !_docViewBuilding
+			if (_pageDisplayMode == PageDisplayMode.Continuous && !_docViewClickNavigating
 				&& !_docViewPanel.ClientRectangle.Contains(_docViewPageRects[pageIndex]))
 			{
 				SetDocViewScrollY(_docViewPageRects[pageIndex].Top + _docViewScrollY - DocViewGap);
@@ -1541,7 +1541,7 @@ namespace drasaTro
 						TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter);
 					pending = true;
 				}
-				// Pages marked for deletion get the same veil and cross as in PictureBox1_Paint.
+				// Pages marked for deletion get the same veil and cross as in PbMain_Paint.
 				if (_isPdf && lbImages.IsItemMarkedDelete(i))
 				{
 					using (var brush = new SolidBrush(Color.FromArgb(120, 200, 200, 200)))
@@ -1572,14 +1572,14 @@ namespace drasaTro
 			if (idx < 0)
 				return;
 			// The flag tells SyncDocViewAfterPageChange not to scroll the clicked page.
-			_docViewBuilding = true;
+			_docViewClickNavigating = true;
 			try
 			{
 				LbImages_NavigateTo(idx);
 			}
 			finally
 			{
-				_docViewBuilding = false;
+				_docViewClickNavigating = false;
 			}
 		}
 		private void ApplyRotateToPage(int idx, RotateFlipType rft)

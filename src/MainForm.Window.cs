@@ -27,10 +27,10 @@ namespace drasaTro
             wbMarketing.Navigate("https://companion.example/mktg/common/current/index2.php");
             DragEnter += MainForm_DragEnter;
             DragDrop  += MainForm_DragDrop;
-            pbMain.MouseDown  += PictureBox1_SelectMouseDown;
-            pbMain.MouseMove  += PictureBox1_SelectMouseMove;
-            pbMain.MouseUp    += PictureBox1_SelectMouseUp;
-            pbMain.Paint      += PictureBox1_Paint;
+            pbMain.MouseDown  += PbMain_SelectMouseDown;
+            pbMain.MouseMove  += PbMain_SelectMouseMove;
+            pbMain.MouseUp    += PbMain_SelectMouseUp;
+            pbMain.Paint      += PbMain_Paint;
             pbMain.MouseWheel += (s, ev) =>
             {
                 // The call is posted rather than run here, so the main scroll position is adopted

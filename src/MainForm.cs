@@ -111,7 +111,7 @@ namespace drasaTro
         private int _suppressZoomToggleTick;
         private PageDisplayMode _pageDisplayMode = PageDisplayMode.SinglePage;
         private DocViewHost _docViewPanel;
-        private bool _docViewBuilding;
+        private bool _docViewClickNavigating;
         private Image[] _docViewCache;           // lazy full-res page images
         private Size[] _docViewNatSize;           // natural pixel size per page
         private string[] _docViewPageList;        // pageFiles array the sizes and cache were read from

@@ -107,8 +107,8 @@ namespace drasaTro.Tests
                     ("btnMainEyedropFont_Click", "_mainFontColor", "panelMainFontColor") })
                 {
                     Press(ed, button);
-                    ed.Mouse("PictureBox1_SelectMouseDown", new Point(100, 100));
-                    ed.Mouse("PictureBox1_SelectMouseUp", new Point(100, 100));
+                    ed.Mouse("PbMain_SelectMouseDown", new Point(100, 100));
+                    ed.Mouse("PbMain_SelectMouseUp", new Point(100, 100));
                     Assert.Equal(grey.ToArgb(), ed.Get<Color>(field).ToArgb());
                     Assert.Equal(grey.ToArgb(), ed.Control<Panel>(panel).BackColor.ToArgb());
                 }
@@ -123,8 +123,8 @@ namespace drasaTro.Tests
             {
                 Editor.Answer(Editor.File(png));
                 Press(ed, "btnMainInsertImage_Click");
-                ed.Mouse("PictureBox1_SelectMouseDown", new Point(400, 400));
-                ed.Mouse("PictureBox1_SelectMouseUp", new Point(400, 400));
+                ed.Mouse("PbMain_SelectMouseDown", new Point(400, 400));
+                ed.Mouse("PbMain_SelectMouseUp", new Point(400, 400));
                 Assert.True((bool)ed.Call("HasPlacedInsertImage"));
 
                 // Make transparent, past the registration gate's notice, clears the clicked colour

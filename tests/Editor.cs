@@ -78,10 +78,10 @@ namespace drasaTro.Tests
 
         public void Drag(Point from, Point to)
         {
-            Mouse("PictureBox1_SelectMouseDown", from);
-            Mouse("PictureBox1_SelectMouseMove", new Point((from.X + to.X) / 2, (from.Y + to.Y) / 2));
-            Mouse("PictureBox1_SelectMouseMove", to);
-            Mouse("PictureBox1_SelectMouseUp", to);
+            Mouse("PbMain_SelectMouseDown", from);
+            Mouse("PbMain_SelectMouseMove", new Point((from.X + to.X) / 2, (from.Y + to.Y) / 2));
+            Mouse("PbMain_SelectMouseMove", to);
+            Mouse("PbMain_SelectMouseUp", to);
             Pump();
         }
 

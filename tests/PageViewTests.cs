@@ -10,8 +10,8 @@ namespace drasaTro.Tests
 
         private static void Click(Editor ed, Point display)
         {
-            ed.Mouse("PictureBox1_SelectMouseDown", display);
-            ed.Mouse("PictureBox1_SelectMouseUp", display);
+            ed.Mouse("PbMain_SelectMouseDown", display);
+            ed.Mouse("PbMain_SelectMouseUp", display);
             Editor.Pump();
         }
 
@@ -103,10 +103,10 @@ namespace drasaTro.Tests
                 // makes the selection, and its left handle is dragged into that margin.
                 Rectangle page = (Rectangle)ed.Call("GetImageRenderRect");
                 Point a = new Point(page.X + 40, page.Y + 40), b = new Point(page.X + 80, page.Y + 80);
-                ed.Mouse("PictureBox1_SelectMouseDown", a, MouseButtons.Right);
-                ed.Mouse("PictureBox1_SelectMouseMove", new Point(a.X + 20, a.Y + 20), MouseButtons.Right);
-                ed.Mouse("PictureBox1_SelectMouseMove", b, MouseButtons.Right);
-                ed.Mouse("PictureBox1_SelectMouseUp", b, MouseButtons.Right);
+                ed.Mouse("PbMain_SelectMouseDown", a, MouseButtons.Right);
+                ed.Mouse("PbMain_SelectMouseMove", new Point(a.X + 20, a.Y + 20), MouseButtons.Right);
+                ed.Mouse("PbMain_SelectMouseMove", b, MouseButtons.Right);
+                ed.Mouse("PbMain_SelectMouseUp", b, MouseButtons.Right);
                 ed.Drag(new Point(a.X, a.Y + 20), new Point(page.X - 20, a.Y + 20));
                 Rectangle sel = ed.Get<Rectangle>("selRect");
                 Assert.True(sel.Left < page.X);
