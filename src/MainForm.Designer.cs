@@ -1287,7 +1287,7 @@ namespace drasaTro
             // 
             this.lblToolbar.AutoSize = true;
             this.lblToolbar.BackColor = System.Drawing.Color.FromArgb(((int)(((byte)(255)))), ((int)(((byte)(255)))), ((int)(((byte)(192)))));
-            this.lblToolbar.Location = new System.Drawing.Point(240, DocViewGap);
+            this.lblToolbar.Location = new System.Drawing.Point(240, 10);
             this.lblToolbar.Name = "lblToolbar";
             this.lblToolbar.Size = new System.Drawing.Size(14, 15);
             this.lblToolbar.TabIndex = 17;
@@ -1407,7 +1407,7 @@ namespace drasaTro
             this.btnMainEyedropFont.Location = new System.Drawing.Point(548, 4);
             this.btnMainEyedropFont.Name = "btnMainEyedropFont";
             this.btnMainEyedropFont.Size = new System.Drawing.Size(26, 26);
-            this.btnMainEyedropFont.TabIndex = DocViewGap;
+            this.btnMainEyedropFont.TabIndex = 10;
             this.btnMainEyedropFont.UseVisualStyleBackColor = true;
             this.btnMainEyedropFont.Click += new System.EventHandler(this.btnMainEyedropFont_Click);
             // 
@@ -1435,9 +1435,9 @@ namespace drasaTro
             0});
             this.nudMainFontSize.Name = "nudMainFontSize";
             this.nudMainFontSize.Size = new System.Drawing.Size(48, 21);
-            this.nudMainFontSize.TabIndex = DocViewPad;
+            this.nudMainFontSize.TabIndex = 12;
             this.nudMainFontSize.Value = new decimal(new int[] {
-            DocViewPad,
+            12,
             0,
             0,
             0});
