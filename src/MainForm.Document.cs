@@ -77,12 +77,12 @@ namespace drasaTro
         {
             if (!PromptSaveIfDirty())
                 return;
-            string doubleClickPath = vxFormUtil.ReadOneItemFromRegistry("imageFullPath");
+            string lastFilePath = vxFormUtil.ReadOneItemFromRegistry("imageFullPath");
             // Holding Ctrl reopens the last path stored in the registry without showing the
             // dialog. This happens only if that file still exists.
-            if (Control.ModifierKeys.HasFlag(Keys.Control) && File.Exists(doubleClickPath))
+            if (Control.ModifierKeys.HasFlag(Keys.Control) && File.Exists(lastFilePath))
             {
-                LoadFileFromPath(doubleClickPath, promptIfDirty: false);
+                LoadFileFromPath(lastFilePath, promptIfDirty: false);
                 return;
             }
             using (OpenFileDialog dlg = new OpenFileDialog())
@@ -240,10 +240,10 @@ namespace drasaTro
         {
             MessageBox.Show(
                 "Features marked with (*) require Registration.\n\n" +
-                "Access lasts " + 30 + " days. Planned ways to register:\n" +
+                "Access lasts " + FeatureGate.GrantDurationDays + " days. Planned ways to register:\n" +
                 "1. Provide your email, receive a one-time password (OTP), then use (*) features.\n" +
                 "2. Share a link of our choosing on Facebook or Zalo, send back that post URL; we will check that the share is valid, then grant access.\n\n" +
-                "Các tính năng đánh dấu (*) cần Đăng ký (" + 30 + " ngày).\n" +
+                "Các tính năng đánh dấu (*) cần Đăng ký (" + FeatureGate.GrantDurationDays + " ngày).\n" +
                 "Dự kiến: (1) email + OTP, hoặc (2) chia sẻ link trên Facebook/Zalo rồi gửi URL bài đăng để xác nhận.",
                 "Register (*)",
                 MessageBoxButtons.OK,
@@ -474,7 +474,7 @@ namespace drasaTro
                 return;
             }
             _undoStack.Add(entry);
-            while (_undoStack.Count > 7)
+            while (_undoStack.Count > MaxUndoLevels)
             {
                 try { _undoStack[0].Dispose(); } catch { }
                 _undoStack.RemoveAt(0);
@@ -547,7 +547,7 @@ namespace drasaTro
                 e.Undo(this);
                 // The redo stack has the same cap of 7 as the undo stack.
                 _redoStack.Add(e);
-                while (_redoStack.Count > 7)
+                while (_redoStack.Count > MaxUndoLevels)
                 {
                     try { _redoStack[0].Dispose(); } catch { }
                     _redoStack.RemoveAt(0);
@@ -580,7 +580,7 @@ namespace drasaTro
                 _redoStack.RemoveAt(_redoStack.Count - 1);
                 e.Redo(this);
                 _undoStack.Add(e);
-                while (_undoStack.Count > 7)
+                while (_undoStack.Count > MaxUndoLevels)
                 {
                     try { _undoStack[0].Dispose(); } catch { }
                     _undoStack.RemoveAt(0);
