@@ -35,13 +35,13 @@ namespace drasaTro
             // to the front.
             list.RemoveAll(t => t.Item1 == w && t.Item2 == h);
             list.Insert(0, Tuple.Create(w, h));
-            if (list.Count > 3)
+            if (list.Count > SAVED_WH_MAX)
             {
-                list.RemoveRange(3, list.Count - 3);
+                list.RemoveRange(SAVED_WH_MAX, list.Count - SAVED_WH_MAX);
             }
             // All three slots are always written. An unused slot gets an empty string so a value
             // left from a longer list is not read back.
-            for (int i = 0; i < 3; i++)
+            for (int i = 0; i < SAVED_WH_MAX; i++)
             {
                 if (i < list.Count)
                 {
@@ -63,7 +63,7 @@ namespace drasaTro
         private List<Tuple<int, int>> LoadSavedTlCombos()
         {
             var list = new List<Tuple<int, int>>();
-            for (int i = 0; i < 3; i++)
+            for (int i = 0; i < SAVED_TL_MAX; i++)
             {
                 string s = vxFormUtil.ReadOneItemFromRegistry(REG_SAVED_TL_PREFIX + i.ToString(), null);
                 if (string.IsNullOrWhiteSpace(s))
@@ -94,11 +94,11 @@ namespace drasaTro
             var list = LoadSavedTlCombos();
             list.RemoveAll(t => t.Item1 == top && t.Item2 == left);
             list.Insert(0, Tuple.Create(top, left));
-            if (list.Count > 3)
+            if (list.Count > SAVED_TL_MAX)
             {
-                list.RemoveRange(3, list.Count - 3);
+                list.RemoveRange(SAVED_TL_MAX, list.Count - SAVED_TL_MAX);
             }
-            for (int i = 0; i < 3; i++)
+            for (int i = 0; i < SAVED_TL_MAX; i++)
             {
                 if (i < list.Count)
                 {
@@ -203,9 +203,9 @@ namespace drasaTro
         private List<InsertFileSizeEntry> LoadInsertFileSizes()
         {
             var list = new List<InsertFileSizeEntry>();
-            // The 7 here must match the limit in PersistInsertFileSizes and SaveInsertFileSize. If
+            // INSERT_FILE_MAX here must match the limit in PersistInsertFileSizes and SaveInsertFileSize. If
             // they differ, entries are either not read back or not cleared.
-            for (int i = 1; i <= 7; i++)
+            for (int i = 1; i <= INSERT_FILE_MAX; i++)
             {
                 string fullPath = vxFormUtil.ReadOneItemFromRegistry(InsertedImageFullPathKey(i), null);
                 if (string.IsNullOrWhiteSpace(fullPath))
@@ -229,7 +229,7 @@ namespace drasaTro
         /// </summary>
         private void PersistInsertFileSizes(List<InsertFileSizeEntry> list)
         {
-            for (int k = 0; k < 7; k++)
+            for (int k = 0; k < INSERT_FILE_MAX; k++)
             {
                 int oneBase = k + 1;
                 if (k < list.Count)
@@ -265,9 +265,9 @@ namespace drasaTro
             // The path match ignores case, so "C:\A.png" and "c:\a.png" share one entry.
             list.RemoveAll(e => string.Equals(e.FullPath, fullPath, StringComparison.OrdinalIgnoreCase));
             list.Insert(0, new InsertFileSizeEntry { FullPath = fullPath, Top = Math.Max(0, top), Left = Math.Max(0, left), W = w, H = h });
-            if (list.Count > 7)
+            if (list.Count > INSERT_FILE_MAX)
             {
-                list.RemoveRange(7, list.Count - 7);
+                list.RemoveRange(INSERT_FILE_MAX, list.Count - INSERT_FILE_MAX);
             }
             PersistInsertFileSizes(list);
         }

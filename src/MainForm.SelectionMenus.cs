@@ -948,7 +948,7 @@ namespace drasaTro
             // Preset slots are the registry values with suffixes 0 to 2. Missing or unparsable
             // slots are skipped rather than left as gaps, so if only slot 1 holds a value it is
             // listed first and numbered "1." in the menus.
-            for (int i = 0; i < 3; i++)
+            for (int i = 0; i < SAVED_WH_MAX; i++)
             {
                 string raw = vxFormUtil.ReadOneItemFromRegistry(REG_SAVED_WH_PREFIX + i, null);
                 int w;
