@@ -17,7 +17,7 @@ namespace drasaTro
         public const string MSGBOX_TITLE = "Thông báo - Message";
 
         /// <summary>
-        /// PickFile hard-codes the same limit of 7, so change both together.
+        /// PickFile checks the slot index against this limit.
         /// </summary>
         private const int NUMBER_OF_FILES = 7;
 
@@ -100,7 +100,7 @@ namespace drasaTro
 
         private void PickFile(int index)
         {
-            if (index < 1 || index > 7)
+            if (index < 1 || index > NUMBER_OF_FILES)
                 return;
 
             if (openFileDialog1.ShowDialog(this) != DialogResult.OK)
@@ -114,7 +114,7 @@ namespace drasaTro
 
             // Buttons are revealed one at a time, so slot n+1 becomes reachable only after slot n
             // has a file. Picking the same slot again overwrites its path.
-            if (index < 7 && fileButtons[index + 1] != null)
+            if (index < NUMBER_OF_FILES && fileButtons[index + 1] != null)
                 fileButtons[index + 1].Visible = true;
 
             int count = 0;

@@ -28,7 +28,7 @@ namespace ScreenCaptureWinForms
         {
             // This value only shapes the help text and appears four times in the message. Nothing
             // in this form enforces the limit.
-            int maxFreeVersionPages = 99;
+            int maxFreeVersionPages = drasaTro.MainForm.MAX_PAGES;
             // Line breaks must be \r\n, because a multiline TextBox does not break on a bare \n.
             // Each item gives English first, then Vietnamese, separated by a blank line.
             txtHelpContent.Text = "VX EasyPdf app lets you open a scanned PDF or a folder of images to edit.\r\n" +
