@@ -151,10 +151,10 @@ namespace drasaTro
                     {
                         using (var img = new Bitmap(tile.FilePath))
                         {
-                            // Fits the page inside 140 by THUMB_H while keeping its aspect ratio.
+                            // Fits the page inside TILE_W by THUMB_H while keeping its aspect ratio.
                             // For a 1240×1754 page, scale = min(0.1129, 0.0798) = 0.0798, giving
                             // 98×140, drawn at x = (140 − 98) / 2 = 21, y = 0.
-                            float scale = Math.Min(140f / img.Width, (float)THUMB_H / img.Height);
+                            float scale = Math.Min((float)TILE_W / img.Width, (float)THUMB_H / img.Height);
                             // Math.Max keeps a very thin or very short page from truncating to
                             // zero pixels.
                             int w = Math.Max(1, (int)(img.Width * scale));
@@ -324,8 +324,7 @@ namespace drasaTro
                         g.FillRectangle(brush, thumbRect);
 
                     // Diagonal X
-                    var xPen = new Pen(Color.Black, 3f) { StartCap = LineCap.Round, EndCap = LineCap.Round };
-                    using (var p = xPen)
+                    using (var p = new Pen(Color.Black, 3f) { StartCap = LineCap.Round, EndCap = LineCap.Round })
                     {
                         g.DrawLine(p, 6, 6, _tileW - 6, _thumbH - 6);
                         g.DrawLine(p, _tileW - 6, 6, 6, _thumbH - 6);
