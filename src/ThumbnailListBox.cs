@@ -437,9 +437,9 @@ namespace drasaTro
                     {
                         // Only fully visible rows count. Example: client height 500 and ItemHeight
                         // 224 give 2 rows; with 10 items TopIndex is clamped to at most 8.
-                        int maxTop = ItemHeight > 0 ? ClientSize.Height / ItemHeight : 1;
-                        int maxScroll = Math.Max(0, Items.Count - maxTop);
-                        int restored = Math.Min(capturedTop, maxScroll);
+                        int fullVisible = ItemHeight > 0 ? ClientSize.Height / ItemHeight : 1;
+                        int maxTop = Math.Max(0, Items.Count - fullVisible);
+                        int restored = Math.Min(capturedTop, maxTop);
 
                         DbgLog($"BeginInvoke restore  TopIndex {TopIndex}→{restored}  SelIdx={SelectedIndex}");
 
