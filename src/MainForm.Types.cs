@@ -312,8 +312,7 @@ namespace drasaTro
                 {
                     _removedSnaps[k] = form.CreateUndoSnapshotFromFile(form.pageFiles[_insertAt + k]);
                 }
-                int[] ix = Enumerable.Range(_insertAt, _count).ToArray();
-                form.RemovePagesByIndices(ix);
+                form.RemovePagesByIndices(Enumerable.Range(_insertAt, _count).ToArray());
             }
 
             public override void Redo(MainForm form)
