@@ -89,17 +89,16 @@ namespace drasaTro
                 List<string> list = new List<string>(pageFiles);
                 // The right half goes directly after the current page. For example, dividing index
                 // 2 of 5 puts it at index 3, and later pages move up by one.
-                int insertAfter = wasPageIndex + 1;
-                list.Insert(insertAfter, rightPath);
+                list.Insert(wasPageIndex + 1, rightPath);
                 pageFiles = list.ToArray();
                 InvalidateImageSourceMap();
 
                 // Keep original page order: left half stays A, right half follows as B (numbers shift).
-                string displayFlatten = pageFiles[wasPageIndex];
-                // Renaming changes paths, so the left page is tracked through displayFlatten and
+                string leftPath = pageFiles[wasPageIndex];
+                // Renaming changes paths, so the left page is tracked through leftPath and
                 // found again by path. If it is not found, the old index is used.
-                RenamePageFilesInOrder(ref pageFiles, ref displayFlatten);
-                pageIndex = Array.IndexOf(pageFiles, displayFlatten);
+                RenamePageFilesInOrder(ref pageFiles, ref leftPath);
+                pageIndex = Array.IndexOf(pageFiles, leftPath);
                 if (pageIndex < 0)
                     pageIndex = wasPageIndex;
 
@@ -259,35 +258,35 @@ namespace drasaTro
         /// </summary>
         private static DivideCropRect ParseDivideRect(string s)
         {
-            DivideCropRect empty;
-            empty = default(DivideCropRect);
+            DivideCropRect rect;
+            rect = default(DivideCropRect);
             if (string.IsNullOrWhiteSpace(s))
-                return empty;
+                return rect;
             string[] parts = s.Split(',');
             if (parts.Length < 4)
-                return empty;
+                return rect;
             int x;
             if (!int.TryParse(parts[0], NumberStyles.Integer, CultureInfo.InvariantCulture, out x))
-                return empty;
+                return rect;
             int y;
             if (!int.TryParse(parts[1], NumberStyles.Integer, CultureInfo.InvariantCulture, out y))
-                return empty;
+                return rect;
             int w;
             if (!int.TryParse(parts[2], NumberStyles.Integer, CultureInfo.InvariantCulture, out w))
-                return empty;
+                return rect;
             int h;
             if (!int.TryParse(parts[3], NumberStyles.Integer, CultureInfo.InvariantCulture, out h))
-                return empty;
+                return rect;
             if (w < 4 || h < 4)
-                return empty;
+                return rect;
 
-            empty.HasValue = true;
-            empty.X = x;
-            empty.Y = y;
-            empty.W = w;
-            empty.H = h;
-            empty.Angle = 0f;
-            return empty;
+            rect.HasValue = true;
+            rect.X = x;
+            rect.Y = y;
+            rect.W = w;
+            rect.H = h;
+            rect.Angle = 0f;
+            return rect;
         }
 
         private Rectangle DisplayRectToImageRect(Rectangle display)
@@ -411,7 +410,7 @@ namespace drasaTro
             if (centers == null)
                 return null;
 
-            int hs = 8;
+            int hs = SEL_HANDLE_SIZE;
             int half = hs / 2;
             Rectangle[] display = new Rectangle[centers.Length];
             for (int i = 0; i < centers.Length; i++)
@@ -927,13 +926,13 @@ namespace drasaTro
             if (!btnDivideRotLeft.Visible)
                 return;
 
-            int totalW = btnDivideRotLeft.Width + DocViewPad + btnDivideRotRight.Width;
+            int totalW = btnDivideRotLeft.Width + 12 + btnDivideRotRight.Width;
             // The pair is centred in the panel, never closer than 4 px to the left or 2 px to the
             // top.
             int startX = Math.Max(4, (mainEditToolPanel.ClientSize.Width - totalW) / 2);
             int y = Math.Max(2, (mainEditToolPanel.ClientSize.Height - btnDivideRotLeft.Height) / 2);
             btnDivideRotLeft.Location = new Point(startX, y);
-            btnDivideRotRight.Location = new Point(startX + btnDivideRotLeft.Width + DocViewPad, y);
+            btnDivideRotRight.Location = new Point(startX + btnDivideRotLeft.Width + 12, y);
         }
 
         private void ApplyActiveDivideRectContentTransform(SelRectTransform t)
@@ -963,25 +962,25 @@ namespace drasaTro
 
         private void AppendDivideRectMenuItems(ToolStripItemCollection items)
         {
-            var mi90CCW = new ToolStripMenuItem("Rotate selection right 1°");
-            mi90CCW.Click += (s, e) => ApplyActiveDivideRectContentTransform(SelRectTransform.Rotate1CW);
-            items.Add(mi90CCW);
+            var miRot1CW = new ToolStripMenuItem("Rotate selection right 1°");
+            miRot1CW.Click += (s, e) => ApplyActiveDivideRectContentTransform(SelRectTransform.Rotate1CW);
+            items.Add(miRot1CW);
 
-            var mi90CW = new ToolStripMenuItem("Rotate selection left 1°");
-            mi90CW.Click += (s, e) => ApplyActiveDivideRectContentTransform(SelRectTransform.Rotate1CCW);
-            items.Add(mi90CW);
+            var miRot1CCW = new ToolStripMenuItem("Rotate selection left 1°");
+            miRot1CCW.Click += (s, e) => ApplyActiveDivideRectContentTransform(SelRectTransform.Rotate1CCW);
+            items.Add(miRot1CCW);
 
-            var mi1CW = new ToolStripMenuItem("Rotate selection right 90°");
-            mi1CW.Click += (s, e) => ApplyActiveDivideRectContentTransform(SelRectTransform.Rotate90CW);
-            items.Add(mi1CW);
+            var miRot90CW = new ToolStripMenuItem("Rotate selection right 90°");
+            miRot90CW.Click += (s, e) => ApplyActiveDivideRectContentTransform(SelRectTransform.Rotate90CW);
+            items.Add(miRot90CW);
 
-            var mi1CCW = new ToolStripMenuItem("Rotate selection left 90°");
-            mi1CCW.Click += (s, e) => ApplyActiveDivideRectContentTransform(SelRectTransform.Rotate90CCW);
-            items.Add(mi1CCW);
+            var miRot90CCW = new ToolStripMenuItem("Rotate selection left 90°");
+            miRot90CCW.Click += (s, e) => ApplyActiveDivideRectContentTransform(SelRectTransform.Rotate90CCW);
+            items.Add(miRot90CCW);
 
-            var miDeg = new ToolStripMenuItem("Rotate selection 180°");
-            miDeg.Click += (s, e) => ApplyActiveDivideRectContentTransform(SelRectTransform.Rotate180);
-            items.Add(miDeg);
+            var miRot180 = new ToolStripMenuItem("Rotate selection 180°");
+            miRot180.Click += (s, e) => ApplyActiveDivideRectContentTransform(SelRectTransform.Rotate180);
+            items.Add(miRot180);
         }
 
         private void ShowDivideRectContextMenu(Point clickPt)
