@@ -564,8 +564,6 @@ namespace drasaTro
 			string pdfTempDir = Path.Combine(tempRoot, Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(pdfTempDir);
 
-			int dpi = 150; // can tune this if needed
-
 			BeginLongOpCursor();
 			try
 			{
@@ -593,8 +591,8 @@ namespace drasaTro
 
 						using (Image img = doc.Render(
 							i,
-							dpi,
-							dpi,
+							PdfPageRenderDpi,
+							PdfPageRenderDpi,
 							PdfiumViewer.PdfRenderFlags.CorrectFromDpi))
 						{
 							string outPath = PdfWorkingPagePath(pdfTempDir, i + 1);
@@ -640,18 +638,14 @@ namespace drasaTro
 			txtDebug.ScrollToCaret();
 			vxFormUtil.WriteOneItemToRegistry("imageFullPath", pdfPath);
 
-			var pngs = ListPdfWorkingPageFiles(pdfTempDir);
-
-
-			pageFiles = pngs;
+			pageFiles = ListPdfWorkingPageFiles(pdfTempDir);
 			if (pageFiles == null || pageFiles.Length == 0)
 				return;
 			// Without a remembered page, the request is clamped to the document. For example,
 			// focusPage 12 on a 5-page PDF opens page index 4.
-			int startIdx = restoreFromRecent
+			pageIndex = restoreFromRecent
 				? ResolveRestoredPageIndex(focusPage, pageFiles.Length)
 				: Math.Max(0, Math.Min(focusPage, pageFiles.Length - 1));
-			pageIndex = startIdx;
 			navigating = true;
 			try
 			{
