@@ -24,10 +24,10 @@ namespace drasaTro
             // cleared in the outer finally.
             _inMainZoomLayout = true;
             // Taken before the scroll is reset below, since that reset loses the current position.
-            Point point = (preserveExistingScroll ? CaptureMainScroll() : Point.Empty);
+            Point savedScroll = (preserveExistingScroll ? CaptureMainScroll() : Point.Empty);
             try
             {
-                Size size = originalImage.Size;
+                Size imageSize = originalImage.Size;
                 mainImageScrollPanel.SuspendLayout();
                 try
                 {
@@ -43,30 +43,30 @@ namespace drasaTro
                 // client size is read without any leftover scroll. Each needed scrollbar is
                 // assumed to take 17 pixels: a vertical bar narrows the width, a horizontal bar
                 // lowers the height.
-                Size size2 = mainImageScrollPanel.ClientSize;
-                bool flag = size.Width > size2.Width;
-                if (size.Height > size2.Height)
+                Size clientSize = mainImageScrollPanel.ClientSize;
+                bool needsHorizontalBar = imageSize.Width > clientSize.Width;
+                if (imageSize.Height > clientSize.Height)
                 {
-                    size2.Width = Math.Max(1, size2.Width - 17);
+                    clientSize.Width = Math.Max(1, clientSize.Width - 17);
                 }
-                if (flag)
+                if (needsHorizontalBar)
                 {
-                    size2.Height = Math.Max(1, size2.Height - 17);
+                    clientSize.Height = Math.Max(1, clientSize.Height - 17);
                 }
-                bool flag2 = size.Width <= size2.Width;
-                bool flag3 = size.Height <= size2.Height;
-                int num = (flag2 ? Math.Max(0, (size2.Width - size.Width) / 2) : 0);
-                int num2 = (flag3 ? Math.Max(0, (size2.Height - size.Height) / 2) : 0);
+                bool fitsWidth = imageSize.Width <= clientSize.Width;
+                bool fitsHeight = imageSize.Height <= clientSize.Height;
+                int offsetX = (fitsWidth ? Math.Max(0, (clientSize.Width - imageSize.Width) / 2) : 0);
+                int offsetY = (fitsHeight ? Math.Max(0, (clientSize.Height - imageSize.Height) / 2) : 0);
                 mainImageScrollPanel.SuspendLayout();
                 try
                 {
-                    pbMain.Location = new Point(num, num2);
-                    if (!flag2 || !flag3)
+                    pbMain.Location = new Point(offsetX, offsetY);
+                    if (!fitsWidth || !fitsHeight)
                     {
                         // Scrolling is only needed on an axis the image overflows. On an axis that
                         // fits, the extent also counts the centring offset, so AutoScroll does not
                         // add a bar there.
-                        mainImageScrollPanel.AutoScrollMinSize = new Size(flag2 ? num + size.Width : size.Width, flag3 ? num2 + size.Height : size.Height);
+                        mainImageScrollPanel.AutoScrollMinSize = new Size(fitsWidth ? offsetX + imageSize.Width : imageSize.Width, fitsHeight ? offsetY + imageSize.Height : imageSize.Height);
                     }
                     else
                     {
@@ -81,35 +81,35 @@ namespace drasaTro
                 // so the centring is worked out again from the real client size. Example: client
                 // 800x600 and image 1000x300 gives a horizontal bar, height 583, and top offset
                 // (583-300)/2 = 141.
-                size2 = mainImageScrollPanel.ClientSize;
-                flag2 = size.Width <= size2.Width;
-                flag3 = size.Height <= size2.Height;
-                num = (flag2 ? Math.Max(0, (size2.Width - size.Width) / 2) : 0);
-                num2 = (flag3 ? Math.Max(0, (size2.Height - size.Height) / 2) : 0);
-                if (pbMain.Location.X != num || pbMain.Location.Y != num2)
+                clientSize = mainImageScrollPanel.ClientSize;
+                fitsWidth = imageSize.Width <= clientSize.Width;
+                fitsHeight = imageSize.Height <= clientSize.Height;
+                offsetX = (fitsWidth ? Math.Max(0, (clientSize.Width - imageSize.Width) / 2) : 0);
+                offsetY = (fitsHeight ? Math.Max(0, (clientSize.Height - imageSize.Height) / 2) : 0);
+                if (pbMain.Location.X != offsetX || pbMain.Location.Y != offsetY)
                 {
-                    pbMain.Location = new Point(num, num2);
+                    pbMain.Location = new Point(offsetX, offsetY);
                 }
                 if (preserveExistingScroll)
                 {
-                    RestoreMainScroll(point);
+                    RestoreMainScroll(savedScroll);
                     return;
                 }
-                if (!flag2 || !flag3)
+                if (!fitsWidth || !fitsHeight)
                 {
                     // With no target, the view centres on the image centre. Example: image 2000
                     // wide, client 800, target x 1500 gives scroll 1500-400 = 1100, kept within
                     // 0..1200.
-                    Point point2 = scrollToImagePx ?? new Point(size.Width / 2, size.Height / 2);
-                    int num3 = Math.Max(0, size.Width - size2.Width);
-                    int num4 = Math.Max(0, size.Height - size2.Height);
-                    int num5 = (flag2 ? 0 : Math.Max(0, Math.Min(num3, point2.X - size2.Width / 2)));
-                    int num6 = (flag3 ? 0 : Math.Max(0, Math.Min(num4, point2.Y - size2.Height / 2)));
-                    if (num5 != 0 || num6 != 0)
+                    Point target = scrollToImagePx ?? new Point(imageSize.Width / 2, imageSize.Height / 2);
+                    int maxScrollX = Math.Max(0, imageSize.Width - clientSize.Width);
+                    int maxScrollY = Math.Max(0, imageSize.Height - clientSize.Height);
+                    int scrollX = (fitsWidth ? 0 : Math.Max(0, Math.Min(maxScrollX, target.X - clientSize.Width / 2)));
+                    int scrollY = (fitsHeight ? 0 : Math.Max(0, Math.Min(maxScrollY, target.Y - clientSize.Height / 2)));
+                    if (scrollX != 0 || scrollY != 0)
                     {
                         // Positive values are assigned here. A zero target is skipped because the
                         // scroll was already reset to 0,0 above.
-                        mainImageScrollPanel.AutoScrollPosition = new Point(num5, num6);
+                        mainImageScrollPanel.AutoScrollPosition = new Point(scrollX, scrollY);
                     }
                 }
             }
@@ -212,16 +212,16 @@ namespace drasaTro
             {
                 CommitMainTextEntry();
             }
-            if (_mainEditTool == MainForm.MainEditTool.InsertImage)
+            if (_mainEditTool == MainEditTool.InsertImage)
             {
                 CommitMainInsertImage();
             }
-            if (_mainEditTool == MainForm.MainEditTool.Brush)
+            if (_mainEditTool == MainEditTool.Brush)
             {
                 ExitBrushTool(false);
             }
             _mainErasing = false;
-            _mainEditTool = MainForm.MainEditTool.None;
+            _mainEditTool = MainEditTool.None;
             ApplyMainZoomFit();
         }
 
@@ -399,24 +399,24 @@ namespace drasaTro
         private void RefreshMainToolHighlights()
         {
             Color controlColor = SystemColors.Control;
-            bool flag = originalImage != null;
-            bool flag2 = flag && _mainZoomActual;
-            btnMainZoomFit.Visible = flag;
+            bool hasImage = originalImage != null;
+            bool showEditTools = hasImage && _mainZoomActual;
+            btnMainZoomFit.Visible = hasImage;
             // The single zoom button toggles between modes. Its text names the mode a click
             // switches to.
             btnMainZoomActual.Visible = false;
             if (lblToolbar != null)
             {
-                lblToolbar.Visible = flag && !_mainZoomActual;
+                lblToolbar.Visible = hasImage && !_mainZoomActual;
             }
             UpdateSaveButtonState();
             btnMainZoomFit.Text = (_mainZoomActual ? "Zoom Fit" : "Zoom 100%");
             btnMainZoomFit.BackColor = controlColor;
             // Edit tools and text options are shown only with an image loaded at actual size.
-            btnMainEraseTool.Visible = flag2;
-            btnMainBrushTool.Visible = flag2;
-            btnMainTextTool.Visible = flag2;
-            btnMainInsertImage.Visible = flag2;
+            btnMainEraseTool.Visible = showEditTools;
+            btnMainBrushTool.Visible = showEditTools;
+            btnMainTextTool.Visible = showEditTools;
+            btnMainInsertImage.Visible = showEditTools;
             if (btnMakeTransparent != null)
             {
                 btnMakeTransparent.Visible = HasPlacedInsertImage();
@@ -425,27 +425,27 @@ namespace drasaTro
             {
                 btnMakeTransparent.Image = drasaTro.UiResources.MakeTransparent24;
             }
-            cmbMainFontFamily.Visible = flag2;
-            nudMainFontSize.Visible = flag2;
-            btnMainBold.Visible = flag2;
-            btnMainItalic.Visible = flag2;
-            btnMainUnderline.Visible = flag2;
+            cmbMainFontFamily.Visible = showEditTools;
+            nudMainFontSize.Visible = showEditTools;
+            btnMainBold.Visible = showEditTools;
+            btnMainItalic.Visible = showEditTools;
+            btnMainUnderline.Visible = showEditTools;
             btnMainPickBgColor.Visible = false;
             btnMainPickFontColor.Visible = false;
-            panelMainBgColor.Visible = flag2;
-            panelMainBrushColor.Visible = flag2;
-            panelMainFontColor.Visible = flag2;
-            btnMainEyedropBg.Visible = flag2;
-            btnMainEyedropBrush.Visible = flag2;
-            btnMainEyedropFont.Visible = flag2;
-            btnMainEraseTool.BackColor = (_mainEditTool == MainForm.MainEditTool.Erase ? Color.LightSteelBlue : controlColor);
-            btnMainBrushTool.BackColor = (_mainEditTool == MainForm.MainEditTool.Brush ? Color.LightSteelBlue : controlColor);
-            btnMainTextTool.BackColor = (_mainEditTool == MainForm.MainEditTool.Text ? Color.LightSteelBlue : controlColor);
-            btnMainInsertImage.BackColor = (_mainEditTool == MainForm.MainEditTool.InsertImage ? Color.LightSteelBlue : controlColor);
-            btnMainEyedropBg.BackColor = (_mainEditTool == MainForm.MainEditTool.EyedropBg ? Color.LightSteelBlue : controlColor);
-            btnMainEyedropBrush.BackColor = (_mainEditTool == MainForm.MainEditTool.EyedropBrush ? Color.LightSteelBlue : controlColor);
-            btnMainEyedropFont.BackColor = (_mainEditTool == MainForm.MainEditTool.EyedropFont ? Color.LightSteelBlue : controlColor);
-            if (_mainEditTool != MainForm.MainEditTool.None && flag2)
+            panelMainBgColor.Visible = showEditTools;
+            panelMainBrushColor.Visible = showEditTools;
+            panelMainFontColor.Visible = showEditTools;
+            btnMainEyedropBg.Visible = showEditTools;
+            btnMainEyedropBrush.Visible = showEditTools;
+            btnMainEyedropFont.Visible = showEditTools;
+            btnMainEraseTool.BackColor = (_mainEditTool == MainEditTool.Erase ? Color.LightSteelBlue : controlColor);
+            btnMainBrushTool.BackColor = (_mainEditTool == MainEditTool.Brush ? Color.LightSteelBlue : controlColor);
+            btnMainTextTool.BackColor = (_mainEditTool == MainEditTool.Text ? Color.LightSteelBlue : controlColor);
+            btnMainInsertImage.BackColor = (_mainEditTool == MainEditTool.InsertImage ? Color.LightSteelBlue : controlColor);
+            btnMainEyedropBg.BackColor = (_mainEditTool == MainEditTool.EyedropBg ? Color.LightSteelBlue : controlColor);
+            btnMainEyedropBrush.BackColor = (_mainEditTool == MainEditTool.EyedropBrush ? Color.LightSteelBlue : controlColor);
+            btnMainEyedropFont.BackColor = (_mainEditTool == MainEditTool.EyedropFont ? Color.LightSteelBlue : controlColor);
+            if (_mainEditTool != MainEditTool.None && showEditTools)
             {
                 ApplyActiveEditToolCursor();
             }
@@ -462,19 +462,19 @@ namespace drasaTro
             {
                 UpdatePbMainZoomCursor();
             }
-            else if (_mainEditTool == MainForm.MainEditTool.Brush)
+            else if (_mainEditTool == MainEditTool.Brush)
             {
                 pbMain.Cursor = EnsureBrushCursor();
             }
-            else if (_mainEditTool == MainForm.MainEditTool.Text)
+            else if (_mainEditTool == MainEditTool.Text)
             {
                 pbMain.Cursor = Cursors.IBeam;
             }
-            else if (_mainEditTool == MainForm.MainEditTool.InsertImage && _mainInsertImagePlaced)
+            else if (_mainEditTool == MainEditTool.InsertImage && _mainInsertImagePlaced)
             {
                 pbMain.Cursor = Cursors.SizeAll;
             }
-            else if (_mainEditTool != MainForm.MainEditTool.None)
+            else if (_mainEditTool != MainEditTool.None)
             {
                 pbMain.Cursor = Cursors.Cross;
             }
@@ -486,43 +486,43 @@ namespace drasaTro
 
         private void btnMainEraseTool_Click(object sender, EventArgs e)
         {
-            ToggleMainEditTool(MainForm.MainEditTool.Erase);
+            ToggleMainEditTool(MainEditTool.Erase);
         }
 
         private void btnMainBrushTool_Click(object sender, EventArgs e)
         {
-            ToggleMainEditTool(MainForm.MainEditTool.Brush);
+            ToggleMainEditTool(MainEditTool.Brush);
         }
 
         private void btnMainTextTool_Click(object sender, EventArgs e)
         {
-            ToggleMainEditTool(MainForm.MainEditTool.Text);
+            ToggleMainEditTool(MainEditTool.Text);
         }
 
         private void btnMainEyedropBg_Click(object sender, EventArgs e)
         {
-            ToggleMainEditTool(MainForm.MainEditTool.EyedropBg);
+            ToggleMainEditTool(MainEditTool.EyedropBg);
         }
 
         private void btnMainEyedropBrush_Click(object sender, EventArgs e)
         {
-            ToggleMainEditTool(MainForm.MainEditTool.EyedropBrush);
+            ToggleMainEditTool(MainEditTool.EyedropBrush);
         }
 
         private void btnMainEyedropFont_Click(object sender, EventArgs e)
         {
-            ToggleMainEditTool(MainForm.MainEditTool.EyedropFont);
+            ToggleMainEditTool(MainEditTool.EyedropFont);
         }
 
         /// <summary>
         /// A second click on the active tool turns it off. Any other click leaves the current tool
         /// and arms this one; the mouse handlers then do the tool's work.
         /// </summary>
-        private void ToggleMainEditTool(MainForm.MainEditTool tool)
+        private void ToggleMainEditTool(MainEditTool tool)
         {
             bool turnOff = _mainEditTool == tool;
             LeaveCurrentEditTool();
-            _mainEditTool = (turnOff ? MainForm.MainEditTool.None : tool);
+            _mainEditTool = (turnOff ? MainEditTool.None : tool);
             // The hover flag set on entering the button or menu item is cleared, so the new tool's
             // hint, such as the eyedropper's, shows at once.
             _statusShowingMenuTip = false;
@@ -532,7 +532,7 @@ namespace drasaTro
 
         private void LeaveCurrentEditTool()
         {
-            if (_mainEditTool == MainForm.MainEditTool.Brush)
+            if (_mainEditTool == MainEditTool.Brush)
             {
                 ExitBrushTool(false);
             }
@@ -541,7 +541,7 @@ namespace drasaTro
             {
                 CommitMainTextEntry();
             }
-            if (_mainEditTool == MainForm.MainEditTool.InsertImage)
+            if (_mainEditTool == MainEditTool.InsertImage)
             {
                 // As with a click outside it, a placed image is committed. An image not placed
                 // yet, or lying wholly off the page, is not committed and is dropped here.
@@ -674,18 +674,18 @@ namespace drasaTro
             {
                 fontStyle |= FontStyle.Underline;
             }
-            string text = cmbMainFontFamily.SelectedItem as string ?? "Arial";
-            float num = (float)nudMainFontSize.Value;
+            string family = cmbMainFontFamily.SelectedItem as string ?? "Arial";
+            float points = (float)nudMainFontSize.Value;
             // Points are converted to pixels at 96 per inch, so 12 pt gives 16 px. The result is
             // never below 1 px.
-            float num2 = Math.Max(1f, num * 96f / 72f);
+            float pixels = Math.Max(1f, points * 96f / 72f);
             try
             {
-                return new System.Drawing.Font(text, num2, fontStyle, GraphicsUnit.Pixel);
+                return new System.Drawing.Font(family, pixels, fontStyle, GraphicsUnit.Pixel);
             }
             catch
             {
-                return new System.Drawing.Font("Arial", num2, FontStyle.Regular, GraphicsUnit.Pixel);
+                return new System.Drawing.Font("Arial", pixels, FontStyle.Regular, GraphicsUnit.Pixel);
             }
         }
 
@@ -759,11 +759,11 @@ namespace drasaTro
             {
                 return;
             }
-            int num = imagePt.X - _mainBrushLastPt.X;
-            int num2 = imagePt.Y - _mainBrushLastPt.Y;
+            int dx = imagePt.X - _mainBrushLastPt.X;
+            int dy = imagePt.Y - _mainBrushLastPt.Y;
             // Any movement of at least one pixel draws a segment. Repeated events at the same
             // point add nothing.
-            if (num * num + num2 * num2 >= 1)
+            if (dx * dx + dy * dy >= 1)
             {
                 DrawBrushSegment(_mainBrushLastPt, imagePt);
                 _mainBrushLastPt = imagePt;
@@ -795,8 +795,8 @@ namespace drasaTro
                         // point.
                         if (from == to)
                         {
-                            float num = 10f;
-                            graphics.FillEllipse(solidBrush, (float)from.X - num, (float)from.Y - num, MainBrushPenWidth, MainBrushPenWidth);
+                            float radius = 10f;
+                            graphics.FillEllipse(solidBrush, (float)from.X - radius, (float)from.Y - radius, MainBrushPenWidth, MainBrushPenWidth);
                         }
                         else
                         {
@@ -849,9 +849,9 @@ namespace drasaTro
             {
                 CancelBrushStrokeState(restoreImage: false);
             }
-            if (_mainEditTool == MainForm.MainEditTool.Brush)
+            if (_mainEditTool == MainEditTool.Brush)
             {
-                _mainEditTool = MainForm.MainEditTool.None;
+                _mainEditTool = MainEditTool.None;
             }
             // The cursor is taken off the picture box before it is disposed, so the control never
             // keeps a disposed cursor.
@@ -933,33 +933,33 @@ namespace drasaTro
                     _mainBrushCursor = BuildFallbackBrushCursor();
                     return _mainBrushCursor ?? Cursors.Cross;
                 }
-                using (Bitmap bitmap = new Bitmap(image))
+                using (Bitmap source = new Bitmap(image))
                 {
-                    using (Bitmap bitmap2 = new Bitmap(bitmap.Width, bitmap.Height, PixelFormat.Format32bppArgb))
+                    using (Bitmap masked = new Bitmap(source.Width, source.Height, PixelFormat.Format32bppArgb))
                     {
-                        for (int i = 0; i < bitmap.Height; i++)
+                        for (int i = 0; i < source.Height; i++)
                         {
-                            for (int j = 0; j < bitmap.Width; j++)
+                            for (int j = 0; j < source.Width; j++)
                             {
-                                System.Drawing.Color pixel = bitmap.GetPixel(j, i);
+                                System.Drawing.Color pixel = source.GetPixel(j, i);
                                 // Near-white pixels (every channel above 200) and nearly
                                 // transparent ones (alpha below 16) become fully transparent. All
                                 // other pixels become fully opaque, so the icon background does
                                 // not show as a box.
-                                bool flag = pixel.R > 200 && pixel.G > 200 && pixel.B > 200;
-                                if (!flag && pixel.A >= 16)
+                                bool nearWhite = pixel.R > 200 && pixel.G > 200 && pixel.B > 200;
+                                if (!nearWhite && pixel.A >= 16)
                                 {
-                                    bitmap2.SetPixel(j, i, Color.FromArgb(255, pixel.R, pixel.G, pixel.B));
+                                    masked.SetPixel(j, i, Color.FromArgb(255, pixel.R, pixel.G, pixel.B));
                                 }
                                 else
                                 {
-                                    bitmap2.SetPixel(j, i, Color.Transparent);
+                                    masked.SetPixel(j, i, Color.Transparent);
                                 }
                             }
                         }
-                        using (Bitmap bitmap3 = new Bitmap(32, 32, PixelFormat.Format32bppArgb))
+                        using (Bitmap canvas = new Bitmap(32, 32, PixelFormat.Format32bppArgb))
                         {
-                            using (Graphics graphics = Graphics.FromImage(bitmap3))
+                            using (Graphics graphics = Graphics.FromImage(canvas))
                             {
                                 graphics.Clear(Color.Transparent);
                                 graphics.CompositingMode = System.Drawing.Drawing2D.CompositingMode.SourceOver;
@@ -968,17 +968,17 @@ namespace drasaTro
                                 // An icon larger than 32 pixels is squeezed to fit each axis on
                                 // its own. A smaller one is centred on the 32x32 canvas without
                                 // scaling.
-                                int num = Math.Min(32, bitmap2.Width);
-                                int num2 = Math.Min(32, bitmap2.Height);
-                                int x = (32 - num) / 2;
-                                int y = (32 - num2) / 2;
-                                graphics.DrawImage(bitmap2,
-                                    new Rectangle(x, y, num, num2),
-    new Rectangle(0, 0, bitmap2.Width, bitmap2.Height),
+                                int w = Math.Min(32, masked.Width);
+                                int h = Math.Min(32, masked.Height);
+                                int x = (32 - w) / 2;
+                                int y = (32 - h) / 2;
+                                graphics.DrawImage(masked,
+                                    new Rectangle(x, y, w, h),
+    new Rectangle(0, 0, masked.Width, masked.Height),
     GraphicsUnit.Pixel);
                             }
                             // The hotspot sits at 16,28, near the bottom centre of the canvas.
-                            _mainBrushCursor = CursorFromBitmap(bitmap3, 16, 28);
+                            _mainBrushCursor = CursorFromBitmap(canvas, 16, 28);
                         }
                     }
                 }
@@ -1143,10 +1143,10 @@ namespace drasaTro
             // move band along the border, then the inside, then outside.
             if (_mainTextActive)
             {
-                int num = HitTestTextBoxHandle(displayPt);
-                if (num >= 0)
+                int handle = HitTestTextBoxHandle(displayPt);
+                if (handle >= 0)
                 {
-                    _mainTextResizeHandle = num;
+                    _mainTextResizeHandle = handle;
                     _mainTextDragStart = imagePt;
                     _mainTextRectStart = _mainTextRect;
                 }
@@ -1205,10 +1205,10 @@ namespace drasaTro
             }
             if (_mainTextActive)
             {
-                int num = HitTestTextBoxHandle(e.Location);
-                if (num >= 0)
+                int handle = HitTestTextBoxHandle(e.Location);
+                if (handle >= 0)
                 {
-                    pbMain.Cursor = CursorForHandle(num);
+                    pbMain.Cursor = CursorForHandle(handle);
                 }
                 else if (IsOnTextBoxMoveEdge(e.Location))
                 {
@@ -1236,8 +1236,7 @@ namespace drasaTro
                 // the default size, anchored at the press point.
                 if (normRect.Width < 8 || normRect.Height < 8)
                 {
-                    Size defaultTextBoxSize = GetDefaultTextBoxSize();
-                    normRect = new Rectangle(_mainTextCreateStart, defaultTextBoxSize);
+                    normRect = new Rectangle(_mainTextCreateStart, GetDefaultTextBoxSize());
                 }
                 _mainTextRect = normRect;
                 ClampTextRectToImage();
@@ -1256,8 +1255,8 @@ namespace drasaTro
             {
                 // The line height is at least 16. Example: height 16 gives 192x58 (width is at
                 // least 180, height is three lines plus 10).
-                int val = Math.Max(16, (int)Math.Ceiling(font.GetHeight()));
-                return new Size(Math.Max(180, val * 12), val * 3 + 10);
+                int lineHeight = Math.Max(16, (int)Math.Ceiling(font.GetHeight()));
+                return new Size(Math.Max(180, lineHeight * 12), lineHeight * 3 + 10);
             }
         }
 
@@ -1308,11 +1307,11 @@ namespace drasaTro
 
         private Rectangle MainImageRectToDisplay(Rectangle r)
         {
-            Point point = MainImageToDisplay(new Point(r.Left, r.Top));
-            Point point2 = MainImageToDisplay(new Point(r.Right, r.Bottom));
+            Point topLeft = MainImageToDisplay(new Point(r.Left, r.Top));
+            Point bottomRight = MainImageToDisplay(new Point(r.Right, r.Bottom));
             // Normalised so the result has positive size whatever order the mapped corners come
             // out in.
-            return Rectangle.FromLTRB(Math.Min(point.X, point2.X), Math.Min(point.Y, point2.Y), Math.Max(point.X, point2.X), Math.Max(point.Y, point2.Y));
+            return Rectangle.FromLTRB(Math.Min(topLeft.X, bottomRight.X), Math.Min(topLeft.Y, bottomRight.Y), Math.Max(topLeft.X, bottomRight.X), Math.Max(topLeft.Y, bottomRight.Y));
         }
 
         private Rectangle[] GetTextBoxHandlesDisplay()
@@ -1322,26 +1321,26 @@ namespace drasaTro
                 return null;
             }
             Rectangle rectangle = MainImageRectToDisplay(_mainTextRect);
-            int num = 8;
-            int num2 = num / 2;
+            int size = 8;
+            int half = size / 2;
             int left = rectangle.Left;
             int top = rectangle.Top;
             int right = rectangle.Right;
             int bottom = rectangle.Bottom;
-            int num3 = (left + right) / 2;
-            int num4 = (top + bottom) / 2;
+            int midX = (left + right) / 2;
+            int midY = (top + bottom) / 2;
             // Handle order: 0 top-left, 1 top, 2 top-right, 3 left, 4 right, 5 bottom-left, 6
             // bottom, 7 bottom-right. ApplyTextBoxResize and CursorForHandle index by this order.
             return new Rectangle[8]
             {
-                new Rectangle(left - num2, top - num2, num, num),
-                new Rectangle(num3 - num2, top - num2, num, num),
-                new Rectangle(right - num2, top - num2, num, num),
-                new Rectangle(left - num2, num4 - num2, num, num),
-                new Rectangle(right - num2, num4 - num2, num, num),
-                new Rectangle(left - num2, bottom - num2, num, num),
-                new Rectangle(num3 - num2, bottom - num2, num, num),
-                new Rectangle(right - num2, bottom - num2, num, num)
+                new Rectangle(left - half, top - half, size, size),
+                new Rectangle(midX - half, top - half, size, size),
+                new Rectangle(right - half, top - half, size, size),
+                new Rectangle(left - half, midY - half, size, size),
+                new Rectangle(right - half, midY - half, size, size),
+                new Rectangle(left - half, bottom - half, size, size),
+                new Rectangle(midX - half, bottom - half, size, size),
+                new Rectangle(right - half, bottom - half, size, size)
             };
         }
 
@@ -1381,82 +1380,82 @@ namespace drasaTro
             {
                 return false;
             }
-            Rectangle rect2 = rectangle;
-            rect2.Inflate(-6, -6);
-            if (rect2.Width < 1 || rect2.Height < 1)
+            Rectangle interior = rectangle;
+            interior.Inflate(-6, -6);
+            if (interior.Width < 1 || interior.Height < 1)
             {
                 return true;
             }
-            return !rect2.Contains(displayPt);
+            return !interior.Contains(displayPt);
         }
 
         private void ApplyTextBoxResize(Point imagePt)
         {
-            int num = imagePt.X - _mainTextDragStart.X;
-            int num2 = imagePt.Y - _mainTextDragStart.Y;
-            int num3 = _mainTextRectStart.Left;
-            int num4 = _mainTextRectStart.Top;
-            int num5 = _mainTextRectStart.Right;
-            int num6 = _mainTextRectStart.Bottom;
+            int dx = imagePt.X - _mainTextDragStart.X;
+            int dy = imagePt.Y - _mainTextDragStart.Y;
+            int left = _mainTextRectStart.Left;
+            int top = _mainTextRectStart.Top;
+            int right = _mainTextRectStart.Right;
+            int bottom = _mainTextRectStart.Bottom;
             switch (_mainTextResizeHandle)
             {
                 case 0:
-                    num3 += num;
-                    num4 += num2;
+                    left += dx;
+                    top += dy;
                     break;
                 case 1:
-                    num4 += num2;
+                    top += dy;
                     break;
                 case 2:
-                    num5 += num;
-                    num4 += num2;
+                    right += dx;
+                    top += dy;
                     break;
                 case 3:
-                    num3 += num;
+                    left += dx;
                     break;
                 case 4:
-                    num5 += num;
+                    right += dx;
                     break;
                 case 5:
-                    num3 += num;
-                    num6 += num2;
+                    left += dx;
+                    bottom += dy;
                     break;
                 case 6:
-                    num6 += num2;
+                    bottom += dy;
                     break;
                 case 7:
-                    num5 += num;
-                    num6 += num2;
+                    right += dx;
+                    bottom += dy;
                     break;
             }
             // Handles 0, 3 and 5 move the left edge, so the right edge stays put and the left edge
             // stops 12 pixels before it. Other handles keep the left edge and push the right edge
             // out. Edges therefore never cross or flip.
-            if (num5 - num3 < 12)
+            if (right - left < 12)
             {
                 if (_mainTextResizeHandle == 0 || _mainTextResizeHandle == 3 || _mainTextResizeHandle == 5)
                 {
-                    num3 = num5 - 12;
+                    left = right - 12;
                 }
                 else
                 {
-                    num5 = num3 + 12;
+                    right = left + 12;
                 }
             }
-            if (num6 - num4 < 12)
+            if (bottom - top < 12)
             {
                 // Handles 0, 1 and 2 move the top edge. The bottom edge stays fixed in the same
                 // way.
                 if (_mainTextResizeHandle == 0 || _mainTextResizeHandle == 1 || _mainTextResizeHandle == 2)
                 {
-                    num4 = num6 - 12;
+                    top = bottom - 12;
                 }
                 else
                 {
-                    num6 = num4 + 12;
+                    bottom = top + 12;
                 }
             }
-            _mainTextRect = Rectangle.FromLTRB(num3, num4, num5, num6);
+            _mainTextRect = Rectangle.FromLTRB(left, top, right, bottom);
             ClampTextRectToImage();
             pbMain.Invalidate();
         }
@@ -1490,21 +1489,21 @@ namespace drasaTro
             {
                 using (SolidBrush solidBrush = new SolidBrush(_mainFontColor))
                 {
-                    using (StringFormat fallback = CreateMainTextFormat())
+                    using (StringFormat format = CreateMainTextFormat())
                     {
                         g.TextRenderingHint = System.Drawing.Text.TextRenderingHint.AntiAlias;
                         g.PageUnit = GraphicsUnit.Pixel;
                         string text = _mainLiveText.ToString();
                         // The caret is clamped to 0..length so Insert cannot throw when
                         // _mainTextCaret is out of range.
-                        int num = Math.Max(0, Math.Min(_mainTextCaret, text.Length));
+                        int caret = Math.Max(0, Math.Min(_mainTextCaret, text.Length));
                         // While the blink state is on, the caret is drawn as a "|" character
                         // inserted into the text. Text after it therefore shifts by one glyph.
-                        string text2 = (showCaret && _mainTextCursorOn ? text.Insert(num, "|") : text);
+                        string shownText = (showCaret && _mainTextCursorOn ? text.Insert(caret, "|") : text);
                         // The text is inset 4.2 pixels on every side (8.4 in total), and the
                         // layout size is kept at least 1 pixel.
-                        RectangleF layoutRectangle = new RectangleF((float)displayOrImageRect.X + 4.2f, (float)displayOrImageRect.Y + 4.2f, Math.Max(1f, (float)displayOrImageRect.Width - 8.4f), Math.Max(1f, (float)displayOrImageRect.Height - 8.4f));
-                        g.DrawString(text2, font, solidBrush, layoutRectangle, fallback);
+                        RectangleF layoutRectangle = new RectangleF((float)displayOrImageRect.X + MainTextBoxPad, (float)displayOrImageRect.Y + MainTextBoxPad, Math.Max(1f, (float)displayOrImageRect.Width - MainTextBoxPad * 2f), Math.Max(1f, (float)displayOrImageRect.Height - MainTextBoxPad * 2f));
+                        g.DrawString(shownText, font, solidBrush, layoutRectangle, format);
                     }
                 }
             }
