@@ -307,8 +307,7 @@ namespace drasaTro
 
             if (_mainEditTool == MainEditTool.Brush && _mainBrushing)
             {
-                Point bd = MainDisplayToImage(e.Location);
-                ContinueBrushStroke(bd);
+                ContinueBrushStroke(MainDisplayToImage(e.Location));
                 return;
             }
 
@@ -448,7 +447,7 @@ namespace drasaTro
                 int dy = curScreen.Y - _panDownPt.Y;
                 // A 4-pixel threshold lets a slightly jittery click still count as a zoom toggle
                 // rather than a pan.
-                if (!_panActive && (Math.Abs(dx) > 4 || Math.Abs(dy) > 4))
+                if (!_panActive && (Math.Abs(dx) > DRAG_DEAD_ZONE || Math.Abs(dy) > DRAG_DEAD_ZONE))
                 {
                     _panActive = true;
                     pbMain.Cursor = Cursors.SizeAll;
@@ -474,7 +473,7 @@ namespace drasaTro
                     int dy = e.Y - _rectDownPt.Y;
                     // The same 4-pixel threshold separates a right-click, which opens a context
                     // menu, from a right-drag, which starts a selection.
-                    if (Math.Abs(dx) > 4 || Math.Abs(dy) > 4)
+                    if (Math.Abs(dx) > DRAG_DEAD_ZONE || Math.Abs(dy) > DRAG_DEAD_ZONE)
                     {
                         _rectDragConfirmed = true;
                         selDragging = true;
@@ -533,8 +532,7 @@ namespace drasaTro
             }
             if (_mainEditTool == MainEditTool.Brush && _mainBrushing)
             {
-                Point bu = MainDisplayToImage(e.Location);
-                ContinueBrushStroke(bu);
+                ContinueBrushStroke(MainDisplayToImage(e.Location));
                 FinishBrushStroke();
                 return;
             }
@@ -652,8 +650,7 @@ namespace drasaTro
                 {
                     // The clicked point is passed in image pixels, so the actual-size view can
                     // relate it to the same image spot.
-                    Point imgPt = MainDisplayToImage(e.Location);
-                    ApplyMainZoomActual(imgPt);
+                    ApplyMainZoomActual(MainDisplayToImage(e.Location));
                 }
                 _clickBeganOnEditTool = false;
             }

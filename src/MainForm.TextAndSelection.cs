@@ -518,7 +518,7 @@ namespace drasaTro
                 // even where part of it fell outside the page.
                 SaveInsertFileSize(_mainInsertImageSourcePath, target.Y, target.X, target.Width, target.Height);
                 // Only slots 1 to 3 store a folder; the slot goes back to 0 in every case.
-                if (_mainInsertFolderSlot >= 1 && _mainInsertFolderSlot <= 3)
+                if (_mainInsertFolderSlot >= 1 && _mainInsertFolderSlot <= INSERT_QUICK_FOLDER_MAX)
                 {
                     string dir = Path.GetDirectoryName(_mainInsertImageSourcePath);
                     if (!string.IsNullOrEmpty(dir))
@@ -927,7 +927,7 @@ namespace drasaTro
             }
             // Handle indices are 0 top-left, 1 top, 2 top-right, 3 left, 4 right, 5 bottom-left, 6
             // bottom, 7 bottom-right. ApplySelResize and CursorForHandle depend on this order.
-            int hw = 8, half = hw / 2;
+            int hw = SEL_HANDLE_SIZE, half = hw / 2;
             int L = selRect.Left, T = selRect.Top, R = selRect.Right, B = selRect.Bottom;
             int mx = (L + R) / 2, my = (T + B) / 2;
             return new Rectangle[] {
