@@ -17,7 +17,6 @@ using System.Net.Http;
 using MessageBox = System.Windows.Forms.MessageBox;
 using Graphics = System.Drawing.Graphics;
 using Size = System.Drawing.Size;
-using UnitPoint = PdfSharp.Drawing.XPoint;
 
 namespace drasaTro
 {

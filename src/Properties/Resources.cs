@@ -4,7 +4,7 @@ namespace drasaTro.Properties
     using System.Globalization;
     using System.Resources;
 
-    /// <summary>Strongly typed access to the images in Resources.resx (blank placeholders for now).</summary>
+    /// <summary>Strongly typed access to the images in Resources.resx (blank placeholders).</summary>
     internal static class Resources
     {
         private static ResourceManager resourceMan;
