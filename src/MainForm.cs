@@ -250,14 +250,14 @@ namespace drasaTro
         /// <summary>
         /// SEL_HANDLE_SIZE is the side length of each of these eight handles.
         /// </summary>
-        private int _resizeHandleIndex = -1; // -1=none, 0=TL,1=TC,2=TR,3=MR,4=BR,5=BC,6=BL,7=ML
+        private int _resizeHandleIndex = -1; // -1=none, 0=TL,1=TC,2=TR,3=ML,4=MR,5=BL,6=BC,7=BR
         // ── Page Divide (Tools ▸ Divide) ──────────────────────────────────────
         // Four independently adjustable free-form rectangles (image coords).
         private bool _divideMode;
         private readonly DivideCropRect[] _divideRects = new DivideCropRect[4];
         private int _divideActiveSlot = -1;   // 0..3 selected rect, -1 = none (after a mode exit)
         private int _divideDrawSlot = -1;     // slot being Click+Dragged to create/resize
-        private int _divideResizeHandle = -1; // -1 none, 0TL,1TC,2TR,3MR,4BR,5BC,6BL,7ML
+        private int _divideResizeHandle = -1; // -1 none, 0TL,1TC,2TR,3ML,4MR,5BL,6BC,7BR
         private bool _divideDrawDragging;
         private Point _divideDrawStart;
         private Point _divideDrawCur;

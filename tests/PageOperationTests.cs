@@ -63,7 +63,6 @@ namespace drasaTro.Tests
                 PageMenu(ed, 0, "miPageRotateCCW");
                 Assert.Equal(new Size(1667, 1250), ed.Page.Size);
 
-                Color before = ed.Page.GetPixel(45, 45);
                 PageMenu(ed, 2, "miPageDeskewRight");
                 using (var bmp = new Bitmap(ed.Pages[2]))
                     Assert.NotEqual(TestFiles.SquareGrey(ed.Pages[0]), bmp.GetPixel(250, 45).R);
@@ -80,7 +79,7 @@ namespace drasaTro.Tests
                 PageMenu(ed, 2, "miPageMoveUp");
                 Assert.Equal(new[] { 40, 80, 0 }, Greys(ed));
 
-                // Move to: pick page 1's tile in the dialog, then "after".
+                // Move to: pick page 1's tile in the dialog, then "before".
                 Editor.Answer(f =>
                 {
                     var dlg = (MovePageDialog)f;
