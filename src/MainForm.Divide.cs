@@ -258,8 +258,7 @@ namespace drasaTro
         /// </summary>
         private static DivideCropRect ParseDivideRect(string s)
         {
-            DivideCropRect rect;
-            rect = default(DivideCropRect);
+            DivideCropRect rect = default(DivideCropRect);
             if (string.IsNullOrWhiteSpace(s))
                 return rect;
             string[] parts = s.Split(',');

@@ -631,7 +631,7 @@ namespace drasaTro
         }
         private void lblAlwaysOnTop_Click(object sender, EventArgs e)
         {
-            TopMost = !(TopMost);
+            TopMost = !TopMost;
             // The label icon shows the new TopMost state: locked means always on top.
             lblAlwaysOnTop.Text = TopMost ? "🔒" : "🔓";
         }

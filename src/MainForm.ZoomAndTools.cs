@@ -778,8 +778,8 @@ namespace drasaTro
                 return;
             }
             // Both ends of every segment are drawn 3 pixels above the pointer position.
-            from = new Point(from.X, from.Y + -3);
-            to = new Point(to.X, to.Y + -3);
+            from = new Point(from.X, from.Y - 3);
+            to = new Point(to.X, to.Y - 3);
             using (Graphics graphics = Graphics.FromImage(originalImage))
             {
                 using (SolidBrush solidBrush = new SolidBrush(_mainBrushColor))
@@ -796,7 +796,7 @@ namespace drasaTro
                         if (from == to)
                         {
                             float radius = 10f;
-                            graphics.FillEllipse(solidBrush, (float)from.X - radius, (float)from.Y - radius, MainBrushPenWidth, MainBrushPenWidth);
+                            graphics.FillEllipse(solidBrush, from.X - radius, from.Y - radius, MainBrushPenWidth, MainBrushPenWidth);
                         }
                         else
                         {
@@ -1502,7 +1502,7 @@ namespace drasaTro
                         string shownText = (showCaret && _mainTextCursorOn ? text.Insert(caret, "|") : text);
                         // The text is inset 4.2 pixels on every side (8.4 in total), and the
                         // layout size is kept at least 1 pixel.
-                        RectangleF layoutRectangle = new RectangleF((float)displayOrImageRect.X + MainTextBoxPad, (float)displayOrImageRect.Y + MainTextBoxPad, Math.Max(1f, (float)displayOrImageRect.Width - MainTextBoxPad * 2f), Math.Max(1f, (float)displayOrImageRect.Height - MainTextBoxPad * 2f));
+                        RectangleF layoutRectangle = new RectangleF(displayOrImageRect.X + MainTextBoxPad, displayOrImageRect.Y + MainTextBoxPad, Math.Max(1f, displayOrImageRect.Width - MainTextBoxPad * 2f), Math.Max(1f, displayOrImageRect.Height - MainTextBoxPad * 2f));
                         g.DrawString(shownText, font, solidBrush, layoutRectangle, format);
                     }
                 }
