@@ -47,7 +47,7 @@ namespace drasaTro
             this.pbFolder = new System.Windows.Forms.PictureBox();
             this.pbHelp = new System.Windows.Forms.PictureBox();
             this.btnFile6 = new System.Windows.Forms.Button();
-            this.button2 = new System.Windows.Forms.Button();
+            this.btnFile7 = new System.Windows.Forms.Button();
             this.groupBox1.SuspendLayout();
             ((System.ComponentModel.ISupportInitialize)(this.pbLogo)).BeginInit();
             ((System.ComponentModel.ISupportInitialize)(this.pbFolder)).BeginInit();
@@ -71,7 +71,7 @@ namespace drasaTro
             this.groupBox1.Controls.Add(this.lblFile4);
             this.groupBox1.Controls.Add(this.lblFile2);
             this.groupBox1.Controls.Add(this.lblFile1);
-            this.groupBox1.Controls.Add(this.button2);
+            this.groupBox1.Controls.Add(this.btnFile7);
             this.groupBox1.Controls.Add(this.btnFile6);
             this.groupBox1.Controls.Add(this.btnFile5);
             this.groupBox1.Controls.Add(this.btnFile4);
@@ -241,16 +241,16 @@ namespace drasaTro
             this.btnFile6.Visible = false;
             this.btnFile6.Click += new System.EventHandler(this.btnFile6_Click);
             // 
-            // button2
+            // btnFile7
             // 
-            this.button2.Location = new System.Drawing.Point(20, 353);
-            this.button2.Name = "btnFile7";
-            this.button2.Size = new System.Drawing.Size(94, 35);
-            this.button2.TabIndex = 0;
-            this.button2.Text = "File 7";
-            this.button2.UseVisualStyleBackColor = true;
-            this.button2.Visible = false;
-            this.button2.Click += new System.EventHandler(this.btnFile7_Click);
+            this.btnFile7.Location = new System.Drawing.Point(20, 353);
+            this.btnFile7.Name = "btnFile7";
+            this.btnFile7.Size = new System.Drawing.Size(94, 35);
+            this.btnFile7.TabIndex = 0;
+            this.btnFile7.Text = "File 7";
+            this.btnFile7.UseVisualStyleBackColor = true;
+            this.btnFile7.Visible = false;
+            this.btnFile7.Click += new System.EventHandler(this.btnFile7_Click);
             // 
             // frmPdfMerge
             // 
@@ -301,7 +301,7 @@ namespace drasaTro
         private System.Windows.Forms.PictureBox pbLogo;
         private System.Windows.Forms.PictureBox pbFolder;
         private System.Windows.Forms.PictureBox pbHelp;
-        private System.Windows.Forms.Button button2;
+        private System.Windows.Forms.Button btnFile7;
         private System.Windows.Forms.Button btnFile6;
     }
 }

@@ -50,8 +50,6 @@ namespace drasaTro
                 lblFile7
             };
 
-            // button2 is the File 7 button. Its Name is "btnFile7" and it is wired to
-            // btnFile7_Click.
             fileButtons = new Button[8]
             {
                 null,
@@ -61,7 +59,7 @@ namespace drasaTro
                 btnFile4,
                 btnFile5,
                 btnFile6,
-                button2
+                btnFile7
             };
 
             for (int i = 1; i <= NUMBER_OF_FILES; i++)
