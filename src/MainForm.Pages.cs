@@ -145,7 +145,7 @@ namespace drasaTro
 			if (!Directory.Exists(folder))
 				return;
 
-			string[] exts = { PdfWorkingPageExt, ".jpg", ".jpeg", ".bmp" };
+			string[] exts = { ".png", ".jpg", ".jpeg", ".bmp" };
 
 			var files = new List<string>();
 			foreach (var ext in exts)
@@ -290,10 +290,9 @@ namespace drasaTro
 				var files = (string[])e.Data.GetData(DataFormats.FileDrop);
 				if (files != null && files.Length > 0)
 				{
-					// Only the first dropped file is checked. Comparison is against lower-case
-					// text, so PdfWorkingPageExt must be lower case to match.
+					// Only the first dropped file is checked, by its lower-case extension.
 					string ext = Path.GetExtension(files[0]).ToLower();
-					if (ext == PdfWorkingPageExt || ext == ".jpg" || ext == ".jpeg" || ext == ".bmp" || ext == ".pdf")
+					if (ext == ".png" || ext == ".jpg" || ext == ".jpeg" || ext == ".bmp" || ext == ".pdf")
 					{
 						e.Effect = DragDropEffects.Copy;
 						return;
@@ -311,7 +310,7 @@ namespace drasaTro
 				return;
 			string path = files[0];
 			string ext = Path.GetExtension(path).ToLower();
-			if (ext != PdfWorkingPageExt && ext != ".jpg" && ext != ".jpeg" && ext != ".bmp" && ext != ".pdf")
+			if (ext != ".png" && ext != ".jpg" && ext != ".jpeg" && ext != ".bmp" && ext != ".pdf")
 			{
 				MessageBox.Show("Unsupported file type.");
 				return;
@@ -372,7 +371,7 @@ namespace drasaTro
 			var files = new List<string>();
 			if (string.IsNullOrEmpty(folder) || !Directory.Exists(folder))
 				return files;
-			foreach (string ext in new[] { PdfWorkingPageExt, ".jpg", ".jpeg", ".bmp" })
+			foreach (string ext in new[] { ".png", ".jpg", ".jpeg", ".bmp" })
 				files.AddRange(Directory.GetFiles(folder, "*" + ext));
 			files.Sort(StringComparer.OrdinalIgnoreCase);
 			return files;
