@@ -176,12 +176,12 @@ namespace drasaTro
 
         private Bitmap ExtractDivideCrop(Bitmap src, DivideCropRect r)
         {
-            Rectangle ccb = ClampImageRect(r.Bounds, src.Size);
-            if (ccb.Width < 1 || ccb.Height < 1)
-                ccb = new Rectangle(0, 0, Math.Max(1, src.Width), Math.Max(1, src.Height));
+            Rectangle crop = ClampImageRect(r.Bounds, src.Size);
+            if (crop.Width < 1 || crop.Height < 1)
+                crop = new Rectangle(0, 0, Math.Max(1, src.Width), Math.Max(1, src.Height));
 
-            int w = Math.Max(1, ccb.Width);
-            int h = Math.Max(1, ccb.Height);
+            int w = Math.Max(1, crop.Width);
+            int h = Math.Max(1, crop.Height);
             // The destination matches the clamped source size, so DrawImage copies 1:1. The
             // resolution is copied so the saved page keeps the source DPI.
             Bitmap dst = new Bitmap(w, h, PixelFormat.Format32bppArgb);
@@ -193,7 +193,7 @@ namespace drasaTro
                 g.PixelOffsetMode = PixelOffsetMode.HighQuality;
                 // White remains wherever the source rectangle covers no image pixels.
                 g.Clear(Color.White);
-                g.DrawImage(src, new Rectangle(0, 0, w, h), ccb, GraphicsUnit.Pixel);
+                g.DrawImage(src, new Rectangle(0, 0, w, h), crop, GraphicsUnit.Pixel);
             }
             return dst;
         }

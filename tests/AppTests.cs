@@ -7,7 +7,7 @@ using Xunit;
 
 namespace drasaTro.Tests
 {
-    /// <summary>Start, open and save: the path every job runs through.</summary>
+    /// <summary>Start, open and save: the path every use of the editor runs through.</summary>
     public class AppTests
     {
         [Fact]
